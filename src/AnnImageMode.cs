@@ -1,0 +1,9 @@
+namespace DravoTec.WinForms.Annotation
+{
+	public enum AnnImageMode
+	{
+		Original = 0,
+		Stretch = 1,
+		Tile = 2
+	}
+}

@@ -1,0 +1,7 @@
+namespace DravoTec.WinForms.Annotation
+{
+	public enum AnnObjCustCmd
+	{
+		RightClick
+	}
+}

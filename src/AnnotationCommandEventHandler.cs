@@ -1,0 +1,4 @@
+namespace DravoTec.WinForms.Annotation
+{
+	public delegate void AnnotationCommandEventHandler (object sender, AnnotationCommandEventArgs e);
+}

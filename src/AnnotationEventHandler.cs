@@ -1,0 +1,4 @@
+namespace DravoTec.WinForms.Annotation
+{
+	public delegate void AnnotationEventHandler(object sender, AnnotationEventArgs e);
+}

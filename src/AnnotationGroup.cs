@@ -1,0 +1,353 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.IO;
+using System.ComponentModel;
+using SoftwareFX.WinForms;
+using SoftwareFX.WinForms.Internal;
+
+namespace DravoTec.WinForms.Annotation
+{
+	/// <exclude />
+	public sealed class AnnotationGroup: AnnotationObject, IPropertyManagerContainer
+	{
+		internal SelectionList	Selection;
+		private static readonly string[] groupNames =  new string[1] {"List"};
+		private PropertyManager Managers = new PropertyManager(groupNames, new int[0]);
+
+		enum Defaults{None};
+
+		public AnnotationGroup()
+		{
+			Selection = Managers.Set<SelectionList>(new SelectionList(null), (int) Defaults.None);
+		}
+
+		public AnnotationGroup(AnnotationObject[] annotationObjects)
+			: this() 
+		{
+			for (int i = 0; i < annotationObjects.Length; i++)
+				Selection.Add(annotationObjects[i]);
+			RecalcBounds();
+		}
+
+		protected override string Class
+		{
+			get
+			{
+				return String.Empty;
+			}
+		}
+
+		protected override void IntPaint(IGraphicsEx gx, Brush brush, Pen pen, bool hitTest, Rectangle r)
+		{
+		}
+
+		internal override bool ResizeProportionally(Point ptHit, Point precision)
+		{
+			bool ok = base.ResizeProportionally(ptHit, precision);
+			foreach (AnnotationObject ann in Selection)
+				ok |= ann.ResizeProportionally(ptHit, precision);
+			return ok;
+		}
+
+		internal override void ApplyPendingRect()
+		{
+			base.ApplyPendingRect();
+			foreach (AnnotationObject ann in Selection)
+				ann.ApplyPendingRect();
+		}
+
+
+		internal void AddObject(AnnotationObject ann)
+		{
+			Selection.Add(ann);
+			Rectangle annbounds = ann.Bounds;
+			if (annbounds.X < ObjectRect.X)
+			{
+				ObjectRect.Width = ObjectRect.Right - annbounds.X;
+				ObjectRect.X = annbounds.X;
+			}
+			if (annbounds.Right > ObjectRect.Right)
+				ObjectRect.Width = annbounds.Right - ObjectRect.Left;
+			if (annbounds.Y < ObjectRect.Y)
+			{
+				ObjectRect.Height = ObjectRect.Bottom - annbounds.Y;
+				ObjectRect.Y = annbounds.Y;
+			}
+			if (annbounds.Bottom > ObjectRect.Bottom)
+				ObjectRect.Height = annbounds.Bottom - ObjectRect.Top;
+			BoundsNormalized = StoredRect = ObjectRect;
+		}
+
+		public AnnotationListBase List
+		{
+			get 
+			{ 
+				return Selection;
+			}
+		}
+
+		public override Line Border
+		{
+			get 
+			{ 
+				return (Line) Selection.GetAttributeValue(StdAttr.Border, 0);
+			}
+			set 
+			{
+				Selection.SetAttributeValue(StdAttr.Border, 0, value);
+			}
+		}
+
+		public override Color Color
+		{
+			get 
+			{ 
+				return (Color) Selection.GetAttributeValue(StdAttr.Color, 0);
+			}
+			set 
+			{
+				Selection.SetAttributeValue(StdAttr.Color, 0, value);
+			}
+		}
+
+		public override HatchStyle Pattern
+		{
+			get 
+			{ 
+				return (HatchStyle) Selection.GetAttributeValue(StdAttr.Pattern, 0);
+			}
+			set 
+			{
+				Selection.SetAttributeValue(StdAttr.Pattern, 0, value);
+			}
+		}
+
+		public override Link Link
+		{
+			get 
+			{ 
+				Link l = base.Link;
+				Selection.SetAttributeValue(StdAttr.Link, 0, l);
+				return l;
+			}
+		}
+
+		[EditorBrowsable(EditorBrowsableState.Never),Browsable(false)]
+		public override DravoTec.WinForms.Internal.IHitTestElement ExternalUIObject
+		{
+			get 
+			{ 
+				return base.ExternalUIObject;
+			}
+			set
+			{
+				base.ExternalUIObject = value;
+				Selection.AssignExternalUIObject(value);
+			}
+		}
+
+
+
+		internal override object GetAttribute(StdAttr attr, int index)
+		{
+			return Selection.GetAttributeValue(attr, index);
+		}
+
+		internal override void SetAttribute(StdAttr attr, int index, object value)
+		{
+			Selection.SetAttributeValue(attr, index, value);
+		}
+
+
+		internal override HitFlag HitTestPixels(Point ptHit)
+		{
+			HitFlag	hitFlag;
+
+			if (VisibleFlag)
+			{
+				foreach (AnnotationObject ann in Selection)
+				{
+					if ((int)(hitFlag = ann.HitTestPixels(ptHit)) > 0)
+						return hitFlag;
+				}
+			}
+			return HitFlag.NoHit;
+		}
+
+		internal override void PaintObject(IGraphicsEx gx)
+		{
+			object prevObj = gx.CurrentObject;
+
+			gx.CurrentObject = this;
+			if (VisibleFlag)
+				Selection.DrawAll(gx);
+			gx.ReleaseObject();
+			gx.CurrentObject = prevObj;
+		}
+
+		internal override void DrawDragFeedback(IGraphicsEx gx)
+		{
+			if (VisibleFlag)
+				Selection.PaintAll(gx);
+		}
+
+		internal override bool AllowsInteraction()
+		{
+			return true;
+		}
+
+		internal override void MoveByCommit(int sourceIndex, int targetIndex, bool bringToFront, bool sendToBack)
+		{
+			base.MoveByCommit(sourceIndex, targetIndex, bringToFront, sendToBack);
+			Selection.ApplyPosition(sourceIndex, targetIndex, bringToFront, sendToBack);
+		}
+
+		internal override void ResizeBy(int dx, int dy, bool cancel, HitFlag hitFlag, bool constrain)
+		{
+			if (!cancel)
+				base.ResizeBy(dx, dy, cancel, hitFlag, constrain);
+			SetBoundsAndRefresh(ObjectRect, cancel);
+		}
+
+		internal override void FlipInPlane(bool vertical, int axis)
+		{
+			base.FlipInPlane(vertical, axis);
+			if (axis == -1)
+			{
+				Rectangle r = ObjectRect;
+				if (vertical)
+					axis = r.Top + r.Bottom;
+				else
+					axis = r.Left + r.Right;
+			}
+			Selection.UpdateState(vertical, axis);
+		}
+
+		internal override void RotateAroundPoint(bool cancel, Point ptDif) 
+		{
+			if (ptDif.IsEmpty) 
+			{
+				Rectangle r = ObjectRect;
+				ptDif.X = (r.Left + r.Right) / 2; ptDif.Y = (r.Top + r.Bottom) / 2;
+			}
+			base.RotateAroundPoint(cancel, ptDif);
+			Selection.ProcessPointer(cancel, ptDif);
+		}
+
+		internal override void SetBoundsAndRefresh(Rectangle newRect, bool cancel)
+		{
+			Size orgSize = Size.Empty;
+			Point orgPos = Point.Empty;
+			Rectangle newR = Rectangle.Empty;
+			Point prevPos = Position;
+			Size  prevSize = Size;
+
+			base.SetBoundsAndRefresh(newRect, cancel);
+
+			orgSize.Width = newRect.Right - newRect.Left;
+			orgSize.Height = newRect.Bottom - newRect.Top;
+			orgPos.X = newRect.Left;
+			orgPos.Y = newRect.Top;
+			foreach (AnnotationObject ann in Selection)
+			{
+				newR = ann.Rectangle;
+				newR.X = orgSize.Width * (newR.Left - prevPos.X) / prevSize.Width + orgPos.X;
+				newR.Width = orgSize.Width * (newR.Right - prevPos.X) / prevSize.Width + orgPos.X;
+				newR.Y = orgSize.Height *(newR.Top - prevPos.Y) / prevSize.Height + orgPos.Y;
+				newR.Height = orgSize.Height *(newR.Bottom - prevPos.Y) / prevSize.Height + orgPos.Y;
+				ann.SetBoundsAndRefresh(newR, cancel);
+			}
+		}
+
+		internal override void SetOwner(Annotations anns)
+		{
+			base.SetOwner(anns);
+			Selection.Annotations = anns;
+			foreach (AnnotationObject ann in Selection)
+				ann.SetOwner(anns);
+		}
+
+		public void RecalcBounds()
+		{
+			ObjectRect = Selection.GetVisibleBounds();
+			CommitAttachedBounds();
+		}
+
+		private PropertyManager.ContainerCollection ContainerCollection()
+		{
+			PropertyManager.ContainerCollection col = new PropertyManager.ContainerCollection(1);
+			col.Add(Selection, (int)Defaults.None);
+			return col;
+		}
+
+		[CLSCompliant(false)]
+		protected override void ResolveNestedProperties(BinaryWriter savedPropertyManagers,
+			int level, int index, bool reverseOperations,
+			out bool isAnyPropertySet, out bool isAnyPropertyDirty)
+		{
+			Managers.SaveState(savedPropertyManagers, level, index);
+		
+			base.ResolveNestedProperties(savedPropertyManagers, level + 1, 0, 
+				reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
+
+			ContainerCollection().ResolveNestedProperties(
+				ref Managers, savedPropertyManagers, level + 1, 1, reverseOperations,
+				ref isAnyPropertySet, ref isAnyPropertyDirty);
+		}
+
+		[CLSCompliant(false)]
+		protected override void RestorePropertyManagers(BinaryReader savedPropertyManagers,
+			int level, int index, bool reverseOperations)
+		{
+			Managers.RestoreFromState(savedPropertyManagers, level, index);
+		
+			base.RestorePropertyManagers(savedPropertyManagers, level + 1, 0, reverseOperations);
+			ContainerCollection().RestorePropertyManagers(
+				ref Managers, savedPropertyManagers, level + 1, 1, reverseOperations);
+		}
+
+		protected override void ResetDirty()
+		{
+			base.ResetDirty();
+			ContainerCollection().ResetDirty(ref Managers);
+		}
+
+		protected override void MakeSetDirty()
+		{
+			base.MakeSetDirty();
+			ContainerCollection().MakeSetDirty(ref Managers);
+		}
+
+		[CLSCompliant(false)]
+		protected override void Save(IPersistWriter writer)
+		{
+			base.Save(writer);
+
+			Managers.Save(writer);
+			if (Managers.ShouldSerialize(writer, (int)Defaults.None))
+				writer.WriteCollection("List", Selection, typeof (SelectionList), null);
+		}
+
+		[CLSCompliant(false)]
+		protected override void Load(IPersistReader reader)
+		{
+			SelectionList saved = null;
+			bool resolveParent;
+			bool loaded = false;
+			base.Load(reader);
+
+			Managers.Load(reader);
+			resolveParent = ((int)reader.Style & 1) == 0;
+			if (Managers.ShouldSerialize(reader, (int)Defaults.None))
+			{
+				saved = (SelectionList) reader.ReadCollection("List", Selection, 
+					typeof (SelectionList), null, out loaded);
+				if (loaded)
+					Selection = Managers.Set<SelectionList>(saved, (int)Defaults.None);
+			}
+			if (resolveParent && !loaded)
+				Selection = Managers.Reset<SelectionList>((int)Defaults.None, null);
+		}
+	}
+}

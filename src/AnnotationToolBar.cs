@@ -1,0 +1,671 @@
+using System;
+using System.Drawing;
+
+namespace DravoTec.WinForms.Annotation
+{
+	internal class AnnotationToolBar : SoftwareFX.WinForms.Internal.IPropertyManagerContainer, SoftwareFX.WinForms.Internal.IPersistable
+	{
+		private SoftwareFX.WinForms.Internal.PropertyManager.ContainerCollection GetContainers()
+		{
+			SoftwareFX.WinForms.Internal.PropertyManager.ContainerCollection containerCollection = new SoftwareFX.WinForms.Internal.PropertyManager.ContainerCollection(1);
+			containerCollection.Add(this.toolBar, 0);
+			return containerCollection;
+		}
+		
+		protected virtual void SaveProperties(System.IO.BinaryWriter writer, int level, int index, bool force, out bool dirty, out bool changed)
+		{
+			this.propertyManager.SaveState(writer, level, index);
+			changed = false;
+			dirty = changed;
+			this.GetContainers().ResolveNestedProperties(ref this.propertyManager, writer, level + 1, 0, force, ref dirty, ref changed);
+		}
+		
+		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.ResolveNestedProperties(System.IO.BinaryWriter writer, int level, int index, bool force, out bool dirty, out bool changed)
+		{
+			this.SaveProperties(writer, level, index, force, out dirty, out changed);
+		}
+		
+		protected virtual void RestoreProperties(System.IO.BinaryReader reader, int level, int index, bool force)
+		{
+			this.propertyManager.RestoreFromState(reader, level, index);
+			this.GetContainers().RestorePropertyManagers(ref this.propertyManager, reader, level + 1, 0, force);
+		}
+		
+		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.RestorePropertyManagers(System.IO.BinaryReader reader, int level, int index, bool force)
+		{
+			this.RestoreProperties(reader, level, index, force);
+		}
+		
+		protected virtual void ResetDirtyState()
+		{
+			this.GetContainers().ResetDirty(ref this.propertyManager);
+		}
+		
+		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.ResetDirty()
+		{
+			this.ResetDirtyState();
+		}
+		
+		protected virtual void SetDirtyState()
+		{
+			this.GetContainers().MakeSetDirty(ref this.propertyManager);
+		}
+		
+		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.MakeSetDirty()
+		{
+			this.SetDirtyState();
+		}
+		
+		void SoftwareFX.WinForms.Internal.IPersistable.Save(SoftwareFX.WinForms.Internal.IPersistWriter writer)
+		{
+			this.SaveToolBar(writer);
+		}
+		
+		protected virtual void SaveToolBar(SoftwareFX.WinForms.Internal.IPersistWriter writer)
+		{
+			this.propertyManager.Save(writer);
+			writer.WriteObject("ToolBar", this.toolBar, typeof(DockableToolBar));
+		}
+		
+		void SoftwareFX.WinForms.Internal.IPersistable.Load(SoftwareFX.WinForms.Internal.IPersistReader reader)
+		{
+			this.LoadToolBar(reader);
+		}
+		
+		protected virtual void LoadToolBar(SoftwareFX.WinForms.Internal.IPersistReader reader)
+		{
+			this.propertyManager.Load(reader);
+			bool resetToolBar = ((int)reader.Style & 1) == 0;
+			bool toolBarRead = false;
+			if (this.propertyManager.ShouldSerialize(reader, 0))
+			{
+				DockableToolBar dockableToolBar = (DockableToolBar)reader.ReadObject("ToolBar", this.toolBar, typeof(DockableToolBar), out toolBarRead);
+				if (toolBarRead)
+				{
+					this.toolBar = dockableToolBar;
+				}
+			}
+			if (resetToolBar && !toolBarRead)
+			{
+				this.toolBar = null;
+			}
+			this.LoadCommands(reader);
+		}
+		
+		public AnnotationToolBar(Annotations annotations)
+		{
+			this.objectTypes = new System.Type[]
+			{
+				null,
+				typeof(AnnotationRectangle),
+				typeof(AnnotationCircle),
+				typeof(AnnotationArrow),
+				typeof(AnnotationArc),
+				typeof(AnnotationPicture),
+				typeof(AnnotationText),
+				typeof(AnnotationBalloon),
+				typeof(AnnotationPolygon)
+			};
+			this.annotations = annotations;
+			this.CreateToolBar();
+			this.toolBarCommandId = 0;
+		}
+		
+		internal DockableToolBar ToolBar
+		{
+			get
+			{
+				return this.toolBar;
+			}
+		}
+		
+		internal SoftwareFX.WinForms.CommandCollection Commands
+		{
+			get
+			{
+				return this.commands;
+			}
+		}
+		
+		private void LoadCommands(SoftwareFX.WinForms.Internal.IPersistReader reader)
+		{
+			if (this.toolBar == null)
+			{
+				return;
+			}
+			if (!this.toolBar.InnerToolBar.HasItems)
+			{
+				SoftwareFX.WinForms.CommandCollection previousCommands = this.commands;
+				this.commands = this.toolBar.Commands;
+				if (this.commands != null && (object)previousCommands != (object)this.commands)
+				{
+					this.InitCommands();
+				}
+				this.InitToolBarItems();
+			}
+			this.toolBar.VisibleChanged += this.OnToolBarVisibleChanged;
+		}
+		
+		internal void ReleaseCommands()
+		{
+			this.DetachFromContainer();
+			if (this.commands != null)
+			{
+				this.commands.Dispose();
+			}
+		}
+		
+		private void CreateToolBar()
+		{
+			this.commands = new SoftwareFX.WinForms.CommandCollection();
+			this.InitCommands();
+			this.toolBar = new DockableToolBar();
+			this.toolBar.InnerToolBar.Commands = this.commands;
+			this.InitToolBarItems();
+			this.toolBar.Visible = false;
+			this.toolBar.VisibleChanged += this.OnToolBarVisibleChanged;
+		}
+		
+		private void OnToolBarVisibleChanged(object sender, EventArgs e)
+		{
+			if (this.toolBar.Visible)
+			{
+				this.annotations.EnableUI = true;
+			}
+		}
+		
+		private void InitCommands()
+		{
+			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = this.commands;
+			commandInterface.CommandEvent += this.OnToolBarCommand;
+			System.Resources.ResourceSet resources = this.annotations.b("Commands", (System.Type)null);
+			commandInterface.Init(resources, 16, 25856, 26112, 26111);
+			commandInterface.DrawItem += this.DrawCommandItem;
+			commandInterface.MeasureItem += this.MeasureCommandItem;
+			commandInterface.Interactive = false;
+		}
+		
+		private void InitToolBarItems()
+		{
+			int[] items = new int[]
+			{
+				25856,
+				25857,
+				25858,
+				25859,
+				25860,
+				25861,
+				25862,
+				25863,
+				25864,
+				-1,
+				25865,
+				25866,
+				-1,
+				25868,
+				25869,
+				-1,
+				25870,
+				25871,
+				-1,
+				25872,
+				25873,
+				-1,
+				25874,
+				25875,
+				25876,
+				25877
+			};
+			this.toolBar.InnerToolBar.Init(items);
+		}
+		
+		internal void AddCommandItem(SoftwareFX.WinForms.CommandCollection commandCollection)
+		{
+			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = commandCollection;
+			this.toolBarCommandId = commandInterface.ReserveCommands(1);
+			SoftwareFX.WinForms.Command command = commandCollection[29474];
+			if (!command.SubCommands.Contains(this.toolBarCommandId))
+			{
+				SoftwareFX.WinForms.Command toolBarCommand = new SoftwareFX.WinForms.Command(this.toolBarCommandId);
+				commandCollection.Add(toolBarCommand);
+				toolBarCommand.Text = this.annotations.b("Toolbar");
+				toolBarCommand.Style = (SoftwareFX.WinForms.CommandStyles)1;
+				toolBarCommand.ImageIndex = -1;
+				toolBarCommand.Checked = this.toolBar.Visible;
+				int index = command.SubCommands.IndexOf(29478);
+				if (index >= 0)
+				{
+					command.SubCommands.Insert(index + 1, this.toolBarCommandId);
+				}
+				else
+				{
+					command.SubCommands.Add(this.toolBarCommandId);
+				}
+			}
+			commandInterface.CommandEvent += this.OnCommandEvent;
+		}
+		
+		internal void AttachToContainer(DravoTec.WinForms.Internal.IContainerX newContainer)
+		{
+			if (((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).DelayedInit(true))
+			{
+				((DravoTec.WinForms.Internal.IDockableBar)this.toolBar).BarEvent((DravoTec.WinForms.Internal.BarEvent)2, null);
+			}
+			this.container = newContainer;
+			this.toolBar.ZOrder = 11;
+			this.container.AddBar(this.toolBar, false);
+			if (this.toolBarCommandId != 0)
+			{
+				newContainer.Commands[this.toolBarCommandId].Checked = this.toolBar.Visible;
+			}
+			this.UpdateCommandStates();
+		}
+		
+		internal void DetachFromContainer()
+		{
+			if (this.container == null)
+			{
+				return;
+			}
+			SoftwareFX.WinForms.CommandCollection containerCommands = this.container.Commands;
+			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = containerCommands;
+			bool ignoreDirty = commandInterface.IgnoreDirty;
+			commandInterface.IgnoreDirty = true;
+			SoftwareFX.WinForms.Command command = containerCommands[29474];
+			int index = command.SubCommands.IndexOf(this.toolBarCommandId);
+			if (index >= 0)
+			{
+				command.SubCommands.RemoveAt(index);
+			}
+			commandInterface.Remove(this.toolBarCommandId);
+			this.container.RemoveBar(this.toolBar);
+			commandInterface.IgnoreDirty = ignoreDirty;
+			this.container = null;
+			commandInterface.CommandEvent -= this.OnCommandEvent;
+			this.toolBarCommandId = 0;
+		}
+		
+		internal void OnCommandEvent(object sender, SoftwareFX.WinForms.Internal.CommandsEventArgs e)
+		{
+			if (e.nNotify != 0)
+			{
+				return;
+			}
+			if (e.nID != this.toolBarCommandId)
+			{
+				return;
+			}
+			this.toolBar.Visible = !this.toolBar.Visible;
+		}
+		
+		private bool RaiseCommandEvents(SoftwareFX.WinForms.Internal.CommandsEventArgs e)
+		{
+			if (e.nNotify != 0)
+			{
+				return true;
+			}
+			int id = e.nID;
+			if (e.nID2 > 0)
+			{
+				id += e.nID2;
+			}
+			AnnotationCommandEventArgs annotationCommandEventArgs = new AnnotationCommandEventArgs(id);
+			if (e.nID < 25856)
+			{
+				this.annotations.OnUserCommand(annotationCommandEventArgs);
+				return false;
+			}
+			this.annotations.OnInternalCommand(annotationCommandEventArgs);
+			if (!annotationCommandEventArgs.isHandled)
+			{
+				return true;
+			}
+			return false;
+		}
+		
+		private void OnToolBarCommand(object sender, SoftwareFX.WinForms.Internal.CommandsEventArgs e)
+		{
+			if (sender != null && !this.RaiseCommandEvents(e))
+			{
+				return;
+			}
+			this.annotations.Chart.UndoRedo.BeginOperation();
+			AnnCommandID commandId = (AnnCommandID)e.nID;
+			switch (commandId)
+			{
+			case AnnCommandID.FirstCommand:
+				this.annotations.List.dl = this.objectTypes[e.nID2];
+				break;
+			case AnnCommandID.NewRectangle:
+			case AnnCommandID.NewCircle:
+			case AnnCommandID.NewArrow:
+			case AnnCommandID.NewArc:
+			case AnnCommandID.NewPicture:
+			case AnnCommandID.NewText:
+			case AnnCommandID.NewBalloon:
+			case AnnCommandID.NewPolygon:
+			case AnnCommandID.FillColor:
+			case AnnCommandID.BorderColor:
+			case AnnCommandID.Attach:
+			case AnnCommandID.AttachCenter:
+			case AnnCommandID.AttachElastic:
+				break;
+			case AnnCommandID.Cut:
+				this.annotations.List.g();
+				this.annotations.List.f();
+				this.annotations.OnSelectionDeleted(EventArgs.Empty);
+				this.UpdateCommandStates();
+				break;
+			case AnnCommandID.Copy:
+				this.annotations.List.g();
+				this.UpdateCommandStates();
+				this.UpdatePasteCommand();
+				break;
+			case AnnCommandID.Paste:
+				if (this.UpdatePasteCommand())
+				{
+					this.annotations.List.l();
+					this.annotations.OnSelectionChanged(EventArgs.Empty);
+					this.UpdateCommandStates();
+				}
+				break;
+			case AnnCommandID.BringToFront:
+				this.annotations.List.o();
+				break;
+			case AnnCommandID.SendToBack:
+				this.annotations.List.h();
+				break;
+			case AnnCommandID.Group:
+				this.annotations.List.j();
+				this.annotations.OnSelectionChanged(EventArgs.Empty);
+				this.UpdateCommandStates();
+				break;
+			case AnnCommandID.Ungroup:
+				this.annotations.List.n();
+				this.annotations.OnSelectionChanged(EventArgs.Empty);
+				this.UpdateCommandStates();
+				break;
+			case AnnCommandID.FlipVertical:
+				this.annotations.List.b(true);
+				this.annotations.List.ed.a(false, -1);
+				this.annotations.List.b(false);
+				break;
+			case AnnCommandID.FlipHorizontal:
+				this.annotations.List.b(true);
+				this.annotations.List.ed.a(true, -1);
+				this.annotations.List.b(false);
+				break;
+			case AnnCommandID.RotateRight:
+				this.annotations.List.b(true);
+				this.annotations.List.ed.a(true, Point.Empty);
+				this.annotations.List.b(false);
+				break;
+			case AnnCommandID.RotateLeft:
+				this.annotations.List.b(true);
+				this.annotations.List.ed.a(false, Point.Empty);
+				this.annotations.List.b(false);
+				break;
+			case AnnCommandID.Detach:
+				this.annotations.List.ed.a((AttachMode)e.nID2);
+				break;
+			case AnnCommandID.Lock:
+			{
+				MenuState state;
+				if (this.commands[25882].Checked)
+				{
+					state = MenuState.Open;
+				}
+				else
+				{
+					state = MenuState.Opening | MenuState.Open;
+				}
+				this.annotations.List.ed.a(StdAttr.Enable, 0, state);
+				this.UpdateCommandStates();
+				break;
+			}
+			case AnnCommandID.Delete:
+				this.annotations.List.f();
+				this.annotations.OnSelectionDeleted(EventArgs.Empty);
+				this.UpdateCommandStates();
+				break;
+			default:
+				if (commandId == AnnCommandID.LoadPicture)
+				{
+					this.LoadPicture();
+				}
+				break;
+			}
+			this.annotations.Chart.UndoRedo.EndOperation("AnnotationToolBar");
+		}
+		
+		private void LoadPicture()
+		{
+			try
+			{
+				AnnotationPicture annotationPicture = (AnnotationPicture)this.annotations.List.ed[0];
+				System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+				openFileDialog.Filter = this.annotations.b("PictureFilter");
+				if (openFileDialog.ShowDialog(((System.Windows.Forms.Control)this.container).FindForm()) == System.Windows.Forms.DialogResult.OK)
+				{
+					annotationPicture.Refresh();
+					System.IO.Stream stream = openFileDialog.OpenFile();
+					annotationPicture.a(stream);
+					if (annotationPicture.Mode == 0)
+					{
+						annotationPicture.SizeToFit();
+					}
+					annotationPicture.Refresh();
+				}
+			}
+			catch
+			{
+			}
+		}
+		
+		internal void MeasureCommandItem(object sender, SoftwareFX.WinForms.Internal.MeasureItemCmdEventArgs e)
+		{
+			if ((AnnCommandID)e.Index == AnnCommandID.BorderStyle)
+			{
+				e.ItemWidth = 90;
+			}
+		}
+		
+		internal void DrawCommandItem(object sender, SoftwareFX.WinForms.Internal.DrawItemCmdEventArgs e)
+		{
+			AnnCommandID commandId = (AnnCommandID)e.Index;
+			switch (commandId)
+			{
+			case AnnCommandID.FillColor:
+				this.DrawColorSwatch(e, this.annotations.List.dm);
+				return;
+			case AnnCommandID.BorderColor:
+				this.DrawColorSwatch(e, this.annotations.List.dn);
+				return;
+			}
+			if (commandId == AnnCommandID.BorderStyle)
+			{
+				this.DrawBorderStyle(e, commandId);
+			}
+		}
+		
+		internal void DrawColorSwatch(SoftwareFX.WinForms.Internal.DrawItemCmdEventArgs e, Color color)
+		{
+			Rectangle rectangle = e.Bounds;
+			rectangle.Width = rectangle.Height;
+			if (((int)e.State & 4096) == 0)
+			{
+				rectangle.Inflate(-3, -3);
+			}
+			else
+			{
+				rectangle.X += 2;
+				rectangle.Y = rectangle.Bottom - 5;
+				rectangle.Width -= 4;
+				rectangle.Height = 5;
+			}
+			SolidBrush solidBrush = new SolidBrush(color);
+			e.Graphics.FillRectangle(solidBrush, rectangle);
+			e.Graphics.DrawRectangle(SystemPens.ControlDark, rectangle);
+			solidBrush.Dispose();
+		}
+		
+		internal void DrawBorderStyle(SoftwareFX.WinForms.Internal.DrawItemCmdEventArgs e, AnnCommandID commandId)
+		{
+			if (e.SubIndex < 0)
+			{
+				return;
+			}
+			Rectangle rectangle = e.Bounds;
+			if (((int)e.State & 4096) != 0)
+			{
+				rectangle.Width = rectangle.Height;
+			}
+			Pen pen = new Pen(Color.Black, 2f);
+			pen.DashStyle = (System.Drawing.Drawing2D.DashStyle)e.SubIndex;
+			int y = (rectangle.Y + rectangle.Bottom) / 2;
+			e.Graphics.DrawLine(pen, rectangle.X + 2, y, rectangle.Right - 2, y);
+			pen.Dispose();
+		}
+		
+		private bool UpdatePasteCommand()
+		{
+			bool canPaste = false;
+			try
+			{
+				if (this.annotations.EnableUI)
+				{
+					canPaste = System.Windows.Forms.Clipboard.GetDataObject().GetDataPresent(typeof(StreamRewinder));
+				}
+			}
+			catch
+			{
+			}
+			this.commands[25869].Enabled = canPaste;
+			return canPaste;
+		}
+		
+		internal void UpdateCommandStates()
+		{
+			if (this.annotations.Chart != null)
+			{
+				this.annotations.Chart.Invalidate(((DravoTec.WinForms.Internal.IDockableBar)this.annotations.ToolBar).ClientRectangle);
+			}
+			int typeIndex = Array.IndexOf(this.objectTypes, this.annotations.List.dl);
+			if (typeIndex >= 0)
+			{
+				this.commands[25856 + typeIndex].Checked = true;
+			}
+			MenuState state = MenuState.Opening | MenuState.Open;
+			bool enabled = this.annotations.List.m();
+			if (enabled)
+			{
+				foreach (AnnotationObject annotationObject in this.annotations.List.ed)
+				{
+					MenuState objectState = (MenuState)annotationObject.GetAttribute(StdAttr.Enable, 0);
+					state &= objectState;
+					if ((objectState & MenuState.Open) == 0)
+					{
+						enabled = false;
+					}
+				}
+			}
+			for (int id = 25870; id <= 25881; id++)
+			{
+				this.commands[id].Enabled = enabled;
+			}
+			for (int id = 25883; id <= 25887; id++)
+			{
+				this.commands[id].Enabled = enabled;
+			}
+			this.commands[25883].Enabled = enabled;
+			this.commands[25867].Enabled = enabled;
+			this.commands[25868].Enabled = enabled;
+			bool canChange = (state & MenuState.Open) != 0;
+			this.commands[25865].Enabled = canChange;
+			this.commands[25866].Enabled = canChange;
+			bool canGroup = this.annotations.List.i();
+			if (!enabled || !canGroup)
+			{
+				Color fillColor;
+				Color borderColor;
+				if (enabled)
+				{
+					AnnotationObject first = this.annotations.List.ed[0];
+					fillColor = first.Color;
+					borderColor = first.Border.Color;
+				}
+				else
+				{
+					fillColor = this.annotations.List.dm;
+					borderColor = this.annotations.List.dn;
+				}
+				if (this.container != null)
+				{
+					Color[] palette = this.container.GetPaletteColors();
+					int colorIndex = Array.IndexOf<Color>(palette, fillColor);
+					if (colorIndex >= 0)
+					{
+						this.commands[25865].SubCommands.SelectedIndex = colorIndex;
+					}
+					colorIndex = Array.IndexOf<Color>(palette, borderColor);
+					if (colorIndex >= 0)
+					{
+						this.commands[25866].SubCommands.SelectedIndex = colorIndex;
+					}
+				}
+			}
+			if (!enabled)
+			{
+				return;
+			}
+			bool canUngroup = this.annotations.List.p();
+			this.commands[25872].Enabled = canGroup;
+			this.commands[25873].Enabled = canUngroup;
+			this.commands[25872].Checked = canUngroup;
+			this.commands[25882].Checked = (state & MenuState.Opening) == 0;
+			if (!canGroup)
+			{
+				AnnotationObject selected = this.annotations.List.ed[0];
+				int attachIndex = 0;
+				if (selected.IsAttached)
+				{
+					attachIndex = 1;
+				}
+				this.commands[25879 + attachIndex].Checked = true;
+				this.commands[25886].Enabled = selected is AnnotationText;
+				this.commands[25887].Enabled = selected is AnnotationPicture;
+			}
+			((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).OnCommandChange(null, -1, -1, -1, -1, false);
+		}
+		
+		internal void ShowContextMenu(Point location, ToolIcon icon)
+		{
+			this.UpdateCommandStates();
+			((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).ShowCommandMenu(null, 28, this.container.Window, location, null, 0, null, null, null, null);
+		}
+		
+		private static readonly string[] PropertyNames = new string[]
+		{
+			"ToolBar"
+		};
+		
+		private DockableToolBar toolBar;
+		
+		private SoftwareFX.WinForms.CommandCollection commands;
+		
+		private Annotations annotations;
+		
+		private DravoTec.WinForms.Internal.IContainerX container;
+		
+		private int toolBarCommandId;
+		
+		private System.Type[] objectTypes;
+		
+		private SoftwareFX.WinForms.Internal.PropertyManager propertyManager = new SoftwareFX.WinForms.Internal.PropertyManager(AnnotationToolBar.PropertyNames, new int[1]);
+		
+		private static class Defaults
+		{
+			public const int Default = 0;
+		}
+	}
+}

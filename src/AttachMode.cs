@@ -1,0 +1,9 @@
+namespace DravoTec.WinForms.Annotation
+{
+	public enum AttachMode
+	{
+		None,
+		Point,
+		Elastic
+	}
+}

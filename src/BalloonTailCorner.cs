@@ -1,0 +1,10 @@
+namespace DravoTec.WinForms.Annotation
+{
+	public enum BalloonTailCorner
+	{
+		TopLeft,
+		TopRight,
+		BottomRight,
+		BottomLeft
+	}
+}

@@ -1,0 +1,9 @@
+namespace DravoTec.WinForms.Annotation
+{
+	internal enum MenuAlignment
+	{
+		Left,
+		Center2,
+		Right,
+	}
+}

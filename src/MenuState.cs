@@ -1,0 +1,9 @@
+namespace DravoTec.WinForms.Annotation
+{
+	internal enum MenuState
+	{
+		Closed,
+		Opening,
+		Open,
+	}
+}

@@ -1,0 +1,15 @@
+namespace DravoTec.WinForms.Annotation
+{
+	internal enum PaletteShade
+	{
+		Level0,
+		Level1,
+		Level2,
+		Level3,
+		Level4,
+		Level5,
+		Level6,
+		Level7,
+		Level8,
+	}
+}
