@@ -7,6 +7,7 @@ using System.IO;
 using System.Globalization;
 using SoftwareFX.WinForms.Internal;
 using DravoTec.WinForms.Internal;
+using PropertyManager = SoftwareFX.WinForms.Internal.PropertyManager;
 
 namespace DravoTec.WinForms.Annotation
 {
@@ -338,6 +339,11 @@ namespace DravoTec.WinForms.Annotation
 			return newAnnotation;
 		}
 
+		internal bool IsTextTool()
+		{
+			return ObjectType == typeof( AnnotationText );
+		}
+
 		internal bool IsMultiSelection()
 		{
 			if ( HasSelection() == false )
@@ -576,7 +582,7 @@ namespace DravoTec.WinForms.Annotation
 
 			try
 			{
-				Clipboard.SetDataObject( new StreamRewinder( stream ), false );
+				Clipboard.SetDataObject( new DataObject( new StreamRewinder( stream ) ), false );
 			}
 			catch
 			{

@@ -9,6 +9,7 @@ namespace DravoTec.WinForms.Annotation {
     using SoftwareFX.WinForms;
     using SoftwareFX.WinForms.Internal;
     using DravoTec.WinForms.Internal;
+    using PropertyManager = SoftwareFX.WinForms.Internal.PropertyManager;
 
     /// <summary>
     /// Describes an annotation object.

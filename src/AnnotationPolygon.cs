@@ -402,13 +402,6 @@ namespace DravoTec.WinForms.Annotation
                 this.closed = propertyManager.Set<bool>(value, 1);
             }
         }
-        PropertyManager.ContainerCollection IPropertyManagerContainer.ChildContainers
-        {
-            get
-            {
-                return null;
-            }
-        }
         /// <summary>
         /// Saves the property managers and reports whether any property is set or dirty.
         /// </summary>

@@ -6,6 +6,7 @@ using System.IO;
 using System.Security;
 using DravoTec.WinForms.Internal;
 using SoftwareFX.WinForms.Internal;
+using PropertyManager = SoftwareFX.WinForms.Internal.PropertyManager;
 
 namespace DravoTec.WinForms.Annotation
 {

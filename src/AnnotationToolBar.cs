@@ -334,7 +334,7 @@ namespace DravoTec.WinForms.Annotation
 			switch (commandId)
 			{
 			case AnnCommandID.FirstCommand:
-				this.annotations.List.dl = this.objectTypes[e.nID2];
+				this.annotations.List.ObjectType = this.objectTypes[e.nID2];
 				break;
 			case AnnCommandID.NewRectangle:
 			case AnnCommandID.NewCircle:
@@ -351,62 +351,62 @@ namespace DravoTec.WinForms.Annotation
 			case AnnCommandID.AttachElastic:
 				break;
 			case AnnCommandID.Cut:
-				this.annotations.List.g();
-				this.annotations.List.f();
+				this.annotations.List.CopyToClipboard();
+				this.annotations.List.DeleteSelectedObjects();
 				this.annotations.OnSelectionDeleted(EventArgs.Empty);
 				this.UpdateCommandStates();
 				break;
 			case AnnCommandID.Copy:
-				this.annotations.List.g();
+				this.annotations.List.CopyToClipboard();
 				this.UpdateCommandStates();
 				this.UpdatePasteCommand();
 				break;
 			case AnnCommandID.Paste:
 				if (this.UpdatePasteCommand())
 				{
-					this.annotations.List.l();
+					this.annotations.List.PasteFromClipboard();
 					this.annotations.OnSelectionChanged(EventArgs.Empty);
 					this.UpdateCommandStates();
 				}
 				break;
 			case AnnCommandID.BringToFront:
-				this.annotations.List.o();
+				this.annotations.List.BringSelectedToFront();
 				break;
 			case AnnCommandID.SendToBack:
-				this.annotations.List.h();
+				this.annotations.List.SyncWithSelection();
 				break;
 			case AnnCommandID.Group:
-				this.annotations.List.j();
+				this.annotations.List.GroupSelectedObjects();
 				this.annotations.OnSelectionChanged(EventArgs.Empty);
 				this.UpdateCommandStates();
 				break;
 			case AnnCommandID.Ungroup:
-				this.annotations.List.n();
+				this.annotations.List.UngroupSelectedObjects();
 				this.annotations.OnSelectionChanged(EventArgs.Empty);
 				this.UpdateCommandStates();
 				break;
 			case AnnCommandID.FlipVertical:
-				this.annotations.List.b(true);
-				this.annotations.List.ed.a(false, -1);
-				this.annotations.List.b(false);
+				this.annotations.List.UpdateSelection(true);
+				this.annotations.List.Selection.UpdateState(false, -1);
+				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.FlipHorizontal:
-				this.annotations.List.b(true);
-				this.annotations.List.ed.a(true, -1);
-				this.annotations.List.b(false);
+				this.annotations.List.UpdateSelection(true);
+				this.annotations.List.Selection.UpdateState(true, -1);
+				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.RotateRight:
-				this.annotations.List.b(true);
-				this.annotations.List.ed.a(true, Point.Empty);
-				this.annotations.List.b(false);
+				this.annotations.List.UpdateSelection(true);
+				this.annotations.List.Selection.ProcessPointer(true, Point.Empty);
+				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.RotateLeft:
-				this.annotations.List.b(true);
-				this.annotations.List.ed.a(false, Point.Empty);
-				this.annotations.List.b(false);
+				this.annotations.List.UpdateSelection(true);
+				this.annotations.List.Selection.ProcessPointer(false, Point.Empty);
+				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.Detach:
-				this.annotations.List.ed.a((AttachMode)e.nID2);
+				this.annotations.List.Selection.AttachAll((AttachMode)e.nID2);
 				break;
 			case AnnCommandID.Lock:
 			{
@@ -419,12 +419,12 @@ namespace DravoTec.WinForms.Annotation
 				{
 					state = MenuState.Opening | MenuState.Open;
 				}
-				this.annotations.List.ed.a(StdAttr.Enable, 0, state);
+				this.annotations.List.Selection.SetAttributeValue(StdAttr.Enable, 0, state);
 				this.UpdateCommandStates();
 				break;
 			}
 			case AnnCommandID.Delete:
-				this.annotations.List.f();
+				this.annotations.List.DeleteSelectedObjects();
 				this.annotations.OnSelectionDeleted(EventArgs.Empty);
 				this.UpdateCommandStates();
 				break;
@@ -442,7 +442,7 @@ namespace DravoTec.WinForms.Annotation
 		{
 			try
 			{
-				AnnotationPicture annotationPicture = (AnnotationPicture)this.annotations.List.ed[0];
+				AnnotationPicture annotationPicture = (AnnotationPicture)this.annotations.List.Selection[0];
 				System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
 				openFileDialog.Filter = this.annotations.b("PictureFilter");
 				if (openFileDialog.ShowDialog(((System.Windows.Forms.Control)this.container).FindForm()) == System.Windows.Forms.DialogResult.OK)
@@ -476,10 +476,10 @@ namespace DravoTec.WinForms.Annotation
 			switch (commandId)
 			{
 			case AnnCommandID.FillColor:
-				this.DrawColorSwatch(e, this.annotations.List.dm);
+				this.DrawColorSwatch(e, this.annotations.List.ObjectColor);
 				return;
 			case AnnCommandID.BorderColor:
-				this.DrawColorSwatch(e, this.annotations.List.dn);
+				this.DrawColorSwatch(e, this.annotations.List.BorderColor);
 				return;
 			}
 			if (commandId == AnnCommandID.BorderStyle)
@@ -550,16 +550,16 @@ namespace DravoTec.WinForms.Annotation
 			{
 				this.annotations.Chart.Invalidate(((DravoTec.WinForms.Internal.IDockableBar)this.annotations.ToolBar).ClientRectangle);
 			}
-			int typeIndex = Array.IndexOf(this.objectTypes, this.annotations.List.dl);
+			int typeIndex = Array.IndexOf(this.objectTypes, this.annotations.List.ObjectType);
 			if (typeIndex >= 0)
 			{
 				this.commands[25856 + typeIndex].Checked = true;
 			}
 			MenuState state = MenuState.Opening | MenuState.Open;
-			bool enabled = this.annotations.List.m();
+			bool enabled = this.annotations.List.HasSelection();
 			if (enabled)
 			{
-				foreach (AnnotationObject annotationObject in this.annotations.List.ed)
+				foreach (AnnotationObject annotationObject in this.annotations.List.Selection)
 				{
 					MenuState objectState = (MenuState)annotationObject.GetAttribute(StdAttr.Enable, 0);
 					state &= objectState;
@@ -583,21 +583,21 @@ namespace DravoTec.WinForms.Annotation
 			bool canChange = (state & MenuState.Open) != 0;
 			this.commands[25865].Enabled = canChange;
 			this.commands[25866].Enabled = canChange;
-			bool canGroup = this.annotations.List.i();
+			bool canGroup = this.annotations.List.IsMultiSelection();
 			if (!enabled || !canGroup)
 			{
 				Color fillColor;
 				Color borderColor;
 				if (enabled)
 				{
-					AnnotationObject first = this.annotations.List.ed[0];
+					AnnotationObject first = this.annotations.List.Selection[0];
 					fillColor = first.Color;
 					borderColor = first.Border.Color;
 				}
 				else
 				{
-					fillColor = this.annotations.List.dm;
-					borderColor = this.annotations.List.dn;
+					fillColor = this.annotations.List.ObjectColor;
+					borderColor = this.annotations.List.BorderColor;
 				}
 				if (this.container != null)
 				{
@@ -618,14 +618,14 @@ namespace DravoTec.WinForms.Annotation
 			{
 				return;
 			}
-			bool canUngroup = this.annotations.List.p();
+			bool canUngroup = this.annotations.List.IsSingleObjectSelected();
 			this.commands[25872].Enabled = canGroup;
 			this.commands[25873].Enabled = canUngroup;
 			this.commands[25872].Checked = canUngroup;
 			this.commands[25882].Checked = (state & MenuState.Opening) == 0;
 			if (!canGroup)
 			{
-				AnnotationObject selected = this.annotations.List.ed[0];
+				AnnotationObject selected = this.annotations.List.Selection[0];
 				int attachIndex = 0;
 				if (selected.IsAttached)
 				{

@@ -6,7 +6,6 @@ namespace DravoTec.WinForms.Annotation
 
     using DravoTec.WinForms.Internal;
     using DravoTec.WinForms.SerializerCore;
-    using SysaVo.WinForms.Internal;
 
 	public class SelectionList : AnnotationListBase
 	{

@@ -47,7 +47,7 @@ namespace DravoTec.WinForms.Annotation.UI
 		{
 			HexColorPicker colorPicker = (HexColorPicker)sender;
 			this.ApplyColor(colorPicker.SelectedColor);
-			this.TargetAnnotations.CmdsUI.InvalidateChart();
+			this.TargetAnnotations.CmdsUI.UpdateCommandStates();
 		}
 		public override void LoadContainer()
 		{
@@ -75,7 +75,7 @@ namespace DravoTec.WinForms.Annotation.UI
 	{
 		protected override void ApplyColor(Color value)
 		{
-			this.TargetAnnotations.List.SetCurrColor(value, false);
+			this.TargetAnnotations.List.SetDisplayColor(value, false);
 		}
 	}
 
@@ -87,7 +87,7 @@ namespace DravoTec.WinForms.Annotation.UI
 	{
 		protected override void ApplyColor(Color value)
 		{
-			this.TargetAnnotations.List.SetCurrColor(value, true);
+			this.TargetAnnotations.List.SetDisplayColor(value, true);
 		}
 	}
 }

@@ -40,17 +40,17 @@ namespace DravoTec.WinForms.Annotation.UI
 
 		private void setValues()
 		{
-			AnnotationText annotation = (AnnotationText)this.m_annotations.List.ed[0];
+			AnnotationText annotation = (AnnotationText)this.m_annotations.List.Selection[0];
 			Font font = (Font)(annotation.Font ?? new Font("Segoe UI", 9));
 			this.m_fontPicker.SelectedFont = (Font)font.Clone();
 			this.m_fontPicker.SelectedColor = annotation.TextColor;
 		}
 		private static void setValues(Annotations annotations, Font font, Color fontColor)
 		{
-			AnnotationText annotation = (AnnotationText)annotations.List.ed[0];
+			AnnotationText annotation = (AnnotationText)annotations.List.Selection[0];
 			annotation.Font = font;
 			annotation.TextColor = fontColor;
-			annotations.List.InvalidateChart(true);
+			annotations.List.UpdateSelection(true);
 		}
 
 		private void addEvents()
@@ -127,15 +127,15 @@ namespace DravoTec.WinForms.Annotation.UI
 		private void setValues ()
 		{
 			bool selectingText = this.m_annotations.List.IsTextTool();
-			this.m_lineStyle.SelectedValue = selectingText ? DashStyle.Solid : this.m_annotations.List.ed[0].Border.Style;
-			this.m_lineThickness.SelectedValue = selectingText ? 1 : this.m_annotations.List.ed[0].Border.Width;
+			this.m_lineStyle.SelectedValue = selectingText ? DashStyle.Solid : this.m_annotations.List.Selection[0].Border.Style;
+			this.m_lineThickness.SelectedValue = selectingText ? 1 : this.m_annotations.List.Selection[0].Border.Width;
 		}
 
 		private static void setValues(Annotations annotations, DashStyle style, int width)
 		{
-			annotations.List.ed.StoreAttr(StdAttr.BorderStyle, 0, style);
-			annotations.List.ed.StoreAttr(StdAttr.BorderWidth, 0, width);
-			annotations.List.InvalidateChart(true);
+			annotations.List.Selection.SetAttributeValue(StdAttr.BorderStyle, 0, style);
+			annotations.List.Selection.SetAttributeValue(StdAttr.BorderWidth, 0, width);
+			annotations.List.UpdateSelection(true);
 		}
 
 		private void addEvents()
