@@ -33,6 +33,7 @@ namespace DravoTec.WinForms
         public DockableToolBar()
         {
             GripStyle = ToolStripGripStyle.Hidden;
+            LayoutStyle = ToolStripLayoutStyle.Flow;
             Commands = new CommandCollection();
         }
 
