@@ -99,7 +99,7 @@ namespace SoftwareFX.WinForms
 
     public class Command
     {
-        private bool isChecked;
+        private bool isChecked, isEnabled;
         internal int Group;             // first id of the command's radio group
         internal Type DropDown;         // the MenuContainer that the command opens
         internal CommandCollection Owner;
@@ -117,8 +117,19 @@ namespace SoftwareFX.WinForms
         public string Text { get; set; }
         public CommandStyles Style { get; set; }
         public int ImageIndex { get; set; }
-        public bool Enabled { get; set; }
         public SubCommandList SubCommands { get; private set; }
+
+        // The views of the commands follow Enabled and Checked at once.
+        public bool Enabled
+        {
+            get { return isEnabled; }
+            set
+            {
+                isEnabled = value;
+                if (Owner != null)
+                    Owner.OnChanged();
+            }
+        }
 
         // Checking a command of a radio group clears the others of the group.
         public bool Checked
@@ -131,6 +142,8 @@ namespace SoftwareFX.WinForms
                     foreach (Command other in Owner.Table.Values)
                         if (other != this && other.Group == Group)
                             other.isChecked = false;
+                if (Owner != null)
+                    Owner.OnChanged();
             }
         }
     }
@@ -213,7 +226,9 @@ namespace SoftwareFX.WinForms
             changed = true;
         }
 
-        void ICommandCollection.OnCommandChange(object sender, int id, int id2, int index, int count, bool redraw)
+        void ICommandCollection.OnCommandChange(object sender, int id, int id2, int index, int count, bool redraw) { OnChanged(); }
+
+        internal void OnChanged()
         {
             if (Changed != null)
                 Changed(this, EventArgs.Empty);
@@ -306,7 +321,7 @@ namespace SoftwareFX.WinForms
             }
             if (CommandEvent != null)
                 CommandEvent(this, new CommandsEventArgs(group, id - group, 0));
-            ((ICommandCollection)this).OnCommandChange(this, id, 0, -1, -1, true);
+            OnChanged();
         }
 
         public void Dispose()
