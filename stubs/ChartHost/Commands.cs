@@ -307,6 +307,8 @@ namespace SoftwareFX.WinForms
                 Chart chart = null;
                 for (Control control = owner; control != null && chart == null; control = control.Parent)
                     chart = control as Chart;
+                if (DropDown != null)
+                    DropDown.Dispose();
                 DropDown = ((MenuContainer)Activator.CreateInstance(command.DropDown, true)).CreateDropDown(chart);
                 DropDown.Show(owner, location);
                 return;
@@ -329,6 +331,8 @@ namespace SoftwareFX.WinForms
             Table.Clear();
             if (Menu != null)
                 Menu.Dispose();
+            if (DropDown != null)
+                DropDown.Dispose();
         }
     }
 }

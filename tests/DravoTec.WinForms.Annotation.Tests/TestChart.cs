@@ -26,7 +26,7 @@ namespace DravoTec.WinForms.Annotation.Tests
         public AnnotationList List { get { return Annotations.List; } }
 
         public void Down(int x, int y, MouseButtons button = MouseButtons.Left) { OnMouseDown(new MouseEventArgs(button, 1, x, y, 0)); }
-        public void Move(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0)); }
+        public new void Move(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0)); }
         public void Up(int x, int y, MouseButtons button = MouseButtons.Left) { OnMouseUp(new MouseEventArgs(button, 1, x, y, 0)); }
         public void ClickAt(int x, int y) { OnMouseClick(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
         public void DoubleClickAt(int x, int y) { OnMouseDoubleClick(new MouseEventArgs(MouseButtons.Left, 2, x, y, 0)); }
@@ -43,14 +43,28 @@ namespace DravoTec.WinForms.Annotation.Tests
         // Clicks the toolbar button or, when open, the context menu item of the command.
         public void Command(int id)
         {
-            ToolStripItem[] found = Annotations.ToolBar.Items.Find(id.ToString(), false);
-            if (found.Length == 0)
-                found = Annotations.ToolBar.Commands.Menu.Items.Find(id.ToString(), true);
-            found[0].PerformClick();
+            ToolStripItem item = Find(Annotations.ToolBar.Items, id.ToString()) ?? Find(Annotations.ToolBar.Commands.Menu.Items, id.ToString());
+            item.PerformClick();
         }
 
-        public Bitmap Paint(int dpi = 96) { return Render(dpi); }
+        static ToolStripItem Find(ToolStripItemCollection items, string name)
+        {
+            foreach (ToolStripItem item in items)
+            {
+                ToolStripMenuItem menuItem = item as ToolStripMenuItem;
+                ToolStripItem found = item.Name == name ? item : menuItem != null ? Find(menuItem.DropDownItems, name) : null;
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
 
-        void IDisposable.Dispose() { Form.Dispose(); }
+        public new Bitmap Paint(int dpi = 96) { return Render(dpi); }
+
+        void IDisposable.Dispose()
+        {
+            Extensions.Remove(Annotations);
+            Form.Dispose();
+        }
     }
 }
