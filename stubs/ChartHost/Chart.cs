@@ -238,40 +238,39 @@ namespace DravoTec.WinForms
                 ((IChartExtension)extension).Paint(gx, bounds, paintBefore, dpi, dpi);
         }
 
-        // Mouse and keys go to the extensions first.
+        // Mouse and keys go to the extensions first, until one takes them.
+        private bool ToExtensions(Func<IChartExtension, bool> handler)
+        {
+            foreach (object extension in Extensions)
+                if (handler((IChartExtension)extension))
+                    return true;
+            return false;
+        }
+
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
             Focus();
-            foreach (object extension in Extensions)
-                if (((IChartExtension)extension).OnMouseDown(e.Location, e.Button, ModifierKeys))
-                    return;
-            if (e.Button == MouseButtons.Right)
+            if (!ToExtensions(x => x.OnMouseDown(e.Location, e.Button, ModifierKeys)) && e.Button == MouseButtons.Right)
                 ((ICommandCollection)Commands).ShowCommandMenu(this, ContextMenuCommand, this, e.Location, null, 0, null, null, null, null);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            foreach (object extension in Extensions)
-                if (((IChartExtension)extension).OnMouseMove(e.Location, e.Button, ModifierKeys))
-                    return;
+            ToExtensions(x => x.OnMouseMove(e.Location, e.Button, ModifierKeys));
         }
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
-            foreach (object extension in Extensions)
-                if (((IChartExtension)extension).OnMouseUp(e.Location, e.Button, ModifierKeys))
-                    return;
+            ToExtensions(x => x.OnMouseUp(e.Location, e.Button, ModifierKeys));
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            foreach (object extension in Extensions)
-                if (((IChartExtension)extension).OnMouseDoubleClick(e.Location, e.Button, ModifierKeys))
-                    return;
+            ToExtensions(x => x.OnMouseDoubleClick(e.Location, e.Button, ModifierKeys));
         }
 
         // A click goes to the element under the mouse as command -1.
@@ -292,12 +291,7 @@ namespace DravoTec.WinForms
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            foreach (object extension in Extensions)
-                if (((IChartExtension)extension).OnKeyDown(e.KeyCode))
-                {
-                    e.Handled = true;
-                    return;
-                }
+            e.Handled = ToExtensions(x => x.OnKeyDown(e.KeyCode));
         }
 
         protected override bool IsInputKey(Keys keyData)

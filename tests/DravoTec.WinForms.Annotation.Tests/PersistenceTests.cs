@@ -9,6 +9,21 @@ namespace DravoTec.WinForms.Annotation.Tests
 {
     public class PersistenceTests
     {
+        // Saves the list with its own Save and reads it back into a new one with Load.
+        internal static AnnotationList RoundTrip(AnnotationList list)
+        {
+            MemoryStream stream = new MemoryStream();
+            IPersistWriter writer = new PersistBinaryWrite(stream);
+            writer.Start(list, "AnnotationList");
+            ((IPersistable)list).Save(writer);
+            stream.Position = 0;
+            AnnotationList loaded = new AnnotationList();
+            IPersistReader reader = new PersistBinaryRead(stream);
+            reader.Start(loaded, "AnnotationList");
+            ((IPersistable)loaded).Load(reader);
+            return loaded;
+        }
+
         [Fact]
         public void ListSavedAndLoadedKeepsEveryProperty()
         {
@@ -23,15 +38,7 @@ namespace DravoTec.WinForms.Annotation.Tests
             list.Add(text);
             list.Add(polygon);
 
-            MemoryStream stream = new MemoryStream();
-            IPersistWriter writer = new PersistBinaryWrite(stream);
-            writer.Start(list, "AnnotationList");
-            ((IPersistable)list).Save(writer);
-            stream.Position = 0;
-            AnnotationList loaded = new AnnotationList();
-            IPersistReader reader = new PersistBinaryRead(stream);
-            reader.Start(loaded, "AnnotationList");
-            ((IPersistable)loaded).Load(reader);
+            AnnotationList loaded = RoundTrip(list);
 
             Assert.Equal(3, loaded.Count);
             AnnotationRectangle r = Assert.IsType<AnnotationRectangle>(loaded[0]);

@@ -92,15 +92,7 @@ namespace DravoTec.WinForms.Annotation.Tests
             list.Add(picture);
             list.Add(new AnnotationBalloon { Text = "Note", TailCorner = BalloonTailCorner.TopRight });
 
-            MemoryStream stream = new MemoryStream();
-            PersistBinaryWrite writer = new PersistBinaryWrite(stream);
-            writer.Start(list, "AnnotationList");
-            ((IPersistable)list).Save(writer);
-            stream.Position = 0;
-            AnnotationList loaded = new AnnotationList();
-            PersistBinaryRead reader = new PersistBinaryRead(stream);
-            reader.Start(loaded, "AnnotationList");
-            ((IPersistable)loaded).Load(reader);
+            AnnotationList loaded = PersistenceTests.RoundTrip(list);
 
             AnnotationPicture p = Assert.IsType<AnnotationPicture>(loaded[0]);
             Assert.Equal(AnnImageMode.Tile, p.Mode);
