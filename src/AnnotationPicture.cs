@@ -35,14 +35,6 @@ namespace DravoTec.WinForms.Annotation
         }
 
         /// <summary>
-        /// Gets the picture shown by the annotation object.
-        /// </summary>
-        public Image Image
-        {
-            get { return image; }
-        }
-
-        /// <summary>
         /// Gets or sets how the picture fills the bounds of the annotation object.
         /// </summary>
         [DefaultValue(AnnImageMode.Original)]

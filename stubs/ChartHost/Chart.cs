@@ -47,15 +47,10 @@ namespace DravoTec.WinForms
     public class UndoRedo
     {
         public readonly List<string> Operations = new List<string>();
-        private int depth;
 
-        public void BeginOperation() { depth++; }
+        public void BeginOperation() { }
 
-        public void EndOperation(string name)
-        {
-            depth = Math.Max(0, depth - 1);
-            Operations.Add(name);
-        }
+        public void EndOperation(string name) { Operations.Add(name); }
     }
 
     // Adding an extension attaches it to the chart, removing it detaches it.

@@ -96,7 +96,8 @@ namespace DravoTec.WinForms.Annotation.Tests
 
             AnnotationPicture p = Assert.IsType<AnnotationPicture>(loaded[0]);
             Assert.Equal(AnnImageMode.Tile, p.Mode);
-            Assert.Equal(Color.FromArgb(255, 0, 0, 255), ((Bitmap)p.Image).GetPixel(7, 3));
+            p.SizeToFit();
+            Assert.Equal(new Size(10, 10), p.ObjectBounds.Size);
             AnnotationBalloon b = Assert.IsType<AnnotationBalloon>(loaded[1]);
             Assert.Equal("Note", b.Text);
             Assert.Equal(BalloonTailCorner.TopRight, b.TailCorner);
