@@ -67,6 +67,7 @@ namespace SoftwareFX.WinForms.Internal
         object ReadCollection(string name, IList value, Type type, Type itemType, out bool found);
     }
 
+    // BinaryWriter keeps no buffer of its own: each record reaches the stream as it is written.
     public sealed class PersistBinaryWrite : IPersistWriter
     {
         private readonly BinaryWriter writer;
@@ -83,15 +84,14 @@ namespace SoftwareFX.WinForms.Internal
             writer.Write(name);
         }
 
-        public void Write(string name, bool value) { Begin(name, ValueTag.Bool); writer.Write(value); writer.Flush(); }
-        public void Write(string name, int value) { Begin(name, ValueTag.Int); writer.Write(value); writer.Flush(); }
+        public void Write(string name, bool value) { Begin(name, ValueTag.Bool); writer.Write(value); }
+        public void Write(string name, int value) { Begin(name, ValueTag.Int); writer.Write(value); }
 
         public void Write(string name, string value)
         {
             if (value == null) { Begin(name, ValueTag.Null); return; }
             Begin(name, ValueTag.String);
             writer.Write(value);
-            writer.Flush();
         }
 
         public void Write(string name, Color value)
@@ -99,7 +99,6 @@ namespace SoftwareFX.WinForms.Internal
             Begin(name, ValueTag.Color);
             writer.Write(value.IsKnownColor ? (byte)1 : value.IsEmpty ? (byte)0 : (byte)2);
             writer.Write(value.IsKnownColor ? (int)value.ToKnownColor() : value.ToArgb());
-            writer.Flush();
         }
 
         public void Write(string name, Font value)
@@ -110,7 +109,6 @@ namespace SoftwareFX.WinForms.Internal
             writer.Write(value.Size);
             writer.Write((int)value.Style);
             writer.Write((int)value.Unit);
-            writer.Flush();
         }
 
         public void Write(string name, Rectangle value)
@@ -120,10 +118,9 @@ namespace SoftwareFX.WinForms.Internal
             writer.Write(value.Y);
             writer.Write(value.Width);
             writer.Write(value.Height);
-            writer.Flush();
         }
 
-        public void WriteEnum(string name, ulong value, Type type) { Begin(name, ValueTag.Enum); writer.Write(value); writer.Flush(); }
+        public void WriteEnum(string name, ulong value, Type type) { Begin(name, ValueTag.Enum); writer.Write(value); }
 
         public void WriteArray(string name, Array value, Type type, Type itemType)
         {
@@ -138,13 +135,11 @@ namespace SoftwareFX.WinForms.Internal
                 else if (item is byte) writer.Write((byte)item);
                 else throw new NotSupportedException("Arrays of " + item.GetType() + " are not supported.");
             }
-            writer.Flush();
         }
 
         public void WriteObject(string name, object value, Type type)
         {
             WriteValue(name, value);
-            writer.Flush();
         }
 
         private void WriteValue(string name, object value)
@@ -179,7 +174,6 @@ namespace SoftwareFX.WinForms.Internal
             foreach (object item in value)
                 WriteValue(string.Empty, item);
             writer.Write((byte)ValueTag.End);
-            writer.Flush();
         }
     }
 
