@@ -293,6 +293,7 @@ namespace DravoTec.WinForms.Annotation
 
 				if ( dmList.CommitMouseAction( dmList.LastPoint, false, true ) )
 				{
+					dmList.UpdateSelection( false );
 					EndMouseAction();
 					return true;
 				}

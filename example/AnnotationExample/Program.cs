@@ -21,8 +21,8 @@ namespace AnnotationExample
 			form.Controls.Add( chart );
 
 			Annotations annotations = new Annotations();
-			chart.Extensions.Add( annotations );
 			annotations.ToolBar.Visible = true;
+			chart.Extensions.Add( annotations );
 
 			// a text attached to the data point (9, 92)
 			AnnotationText text = new AnnotationText( "Peak" ) { Color = Color.LightYellow };

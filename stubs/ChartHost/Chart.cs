@@ -173,6 +173,13 @@ namespace DravoTec.WinForms
 
         Color[] IContainerX.GetPaletteColors() { return palette; }
 
+        // The plot area depends on the docked bars: repaint whole when they are shown, hidden, added or removed.
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            base.OnLayout(e);
+            Invalidate();
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);

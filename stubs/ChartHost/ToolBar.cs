@@ -29,6 +29,7 @@ namespace DravoTec.WinForms
     {
         private CommandCollection commands;
         private int[] ids = new int[0];
+        private bool shown = true;
 
         public DockableToolBar()
         {
@@ -40,6 +41,17 @@ namespace DravoTec.WinForms
         public DockableToolBar InnerToolBar { get { return this; } }
 
         public int ZOrder { get; set; }
+
+        // Whether the bar is set to show, even while the chart's form is not shown yet (Control.Visible asks the parents too).
+        public new bool Visible
+        {
+            get { return shown; }
+            set
+            {
+                shown = value;
+                base.Visible = value;
+            }
+        }
 
         public bool HasItems { get { return Items.Count > 0; } }
 

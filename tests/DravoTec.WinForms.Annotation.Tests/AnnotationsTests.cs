@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -31,6 +32,24 @@ namespace DravoTec.WinForms.Annotation.Tests
                 item.PerformClick();
                 Assert.True(annotations.ToolBar.Visible);
                 Assert.True(annotations.EnableUI);
+            }
+        }
+
+        [Fact]
+        public void ChartMenuItemIsCheckedWhileTheToolBarIsShownAndHidingItRepaintsTheChart()
+        {
+            using (TestChart chart = new TestChart())
+            {
+                List<Rectangle> invalidated = new List<Rectangle>();
+                chart.Invalidated += (sender, e) => invalidated.Add(e.InvalidRect);
+                chart.Down(300, 200, MouseButtons.Right);
+                ToolStripMenuItem item = chart.Commands.Menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Annotation Toolbar");
+                Assert.True(item.Checked);
+                item.PerformClick();
+                Assert.False(chart.Annotations.ToolBar.Visible);
+                Assert.Contains(chart.ClientRectangle, invalidated);
+                chart.Down(300, 200, MouseButtons.Right);
+                Assert.False(chart.Commands.Menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Annotation Toolbar").Checked);
             }
         }
 

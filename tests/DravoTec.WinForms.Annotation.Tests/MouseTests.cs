@@ -206,7 +206,7 @@ namespace DravoTec.WinForms.Annotation.Tests
         }
 
         [Fact]
-        public void DraggingAPolygonVertexMovesOnlyThatVertex()
+        public void DraggingAPolygonVertexMovesOnlyThatVertexAndEscapeRepaintsAMovedPolygonBack()
         {
             using (TestChart chart = new TestChart())
             {
@@ -217,6 +217,16 @@ namespace DravoTec.WinForms.Annotation.Tests
                 chart.Drag(200, 100, 220, 80);
                 Assert.Equal(new[] { new Point(100, 100), new Point(220, 80), new Point(150, 200) }, polygon.Vertices);
                 Assert.Equal(Rectangle.FromLTRB(100, 80, 220, 200), polygon.ObjectBounds);
+
+                chart.Down(125, 150);
+                chart.Move(165, 150);
+                Assert.Equal(new Point(140, 100), polygon.Vertices[0]);
+                Rectangle repainted = Rectangle.Empty;
+                chart.Invalidated += (sender, e) => repainted = Rectangle.Union(repainted, e.InvalidRect);
+                chart.Key(Keys.Escape);
+                Assert.Equal(chart.ClientRectangle, repainted);
+                chart.Up(165, 150);
+                Assert.Equal(new Point(100, 100), polygon.Vertices[0]);
             }
         }
     }

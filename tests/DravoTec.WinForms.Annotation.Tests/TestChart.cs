@@ -17,9 +17,9 @@ namespace DravoTec.WinForms.Annotation.Tests
             Dock = DockStyle.Fill;
             Values = new double[] { 20, 35, 30, 55, 48, 70, 62, 80, 75, 92, 85 };
             Form.Controls.Add(this);
+            Annotations.ToolBar.Visible = showToolBar;
             Extensions.Add(Annotations);
             Form.Show();
-            Annotations.ToolBar.Visible = showToolBar;
             Application.DoEvents();
         }
 
