@@ -56,7 +56,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				return HitFlag.NoHit;
 			}
-			if ((this.Flags & MenuState.Opening) != MenuState.Opening)
+			if ((this.Flags & MenuState.Open) != MenuState.Open)
 			{
 				return HitFlag.NoHit;
 			}

@@ -251,11 +251,11 @@ namespace DravoTec.WinForms.Annotation
 			orgPos.Y = newRect.Top;
 			foreach (AnnotationObject ann in Selection)
 			{
-				newR = ann.Rectangle;
-				newR.X = orgSize.Width * (newR.Left - prevPos.X) / prevSize.Width + orgPos.X;
-				newR.Width = orgSize.Width * (newR.Right - prevPos.X) / prevSize.Width + orgPos.X;
-				newR.Y = orgSize.Height *(newR.Top - prevPos.Y) / prevSize.Height + orgPos.Y;
-				newR.Height = orgSize.Height *(newR.Bottom - prevPos.Y) / prevSize.Height + orgPos.Y;
+				Rectangle oldR = ann.Rectangle;
+				newR.X = orgSize.Width * (oldR.Left - prevPos.X) / prevSize.Width + orgPos.X;
+				newR.Width = orgSize.Width * (oldR.Right - prevPos.X) / prevSize.Width + orgPos.X - newR.X;
+				newR.Y = orgSize.Height *(oldR.Top - prevPos.Y) / prevSize.Height + orgPos.Y;
+				newR.Height = orgSize.Height *(oldR.Bottom - prevPos.Y) / prevSize.Height + orgPos.Y - newR.Y;
 				ann.SetBoundsAndRefresh(newR, cancel);
 			}
 		}

@@ -165,7 +165,7 @@ namespace DravoTec.WinForms.Annotation
 			GraphicsRegion plotClip = graphics.CreateRegion( plotArea );
 
 			bool rectChanged = !dmLastPaintRect.IsEmpty && !rect.Equals( dmLastPaintRect );
-			bool plotAreaChanged = !dmLastPaintRect.IsEmpty && !plotArea.Equals( dmLastPaintRect );
+			bool plotAreaChanged = !dmLastDrawRect.IsEmpty && !plotArea.Equals( dmLastDrawRect );
 
 			Rectangle lastPaintRect = dmLastPaintRect;
 			Rectangle lastDrawRect = dmLastDrawRect;
@@ -748,7 +748,8 @@ namespace DravoTec.WinForms.Annotation
 			Size delta = Size.Empty;
 
 			IGraphicsEx g = Container.CreateGraphics();
-			g.Clip = g.CreateRegion( dmLastPaintRect );
+			GraphicsRegion clip = g.CreateRegion( dmLastPaintRect );
+			g.Clip = clip;
 			ComputeDragSize( ref delta, point, HitState, multiple );
 
 			// handle resize or move
@@ -763,6 +764,7 @@ namespace DravoTec.WinForms.Annotation
 
 			Selection.PaintAll( g );
 			((IDisposable) g).Dispose();
+			clip.Dispose();
 
 			dmMouseMove = true;
 			LastPoint = point;

@@ -667,7 +667,7 @@ namespace DravoTec.WinForms.Annotation {
                 return HitFlag.NoHit;
             if (!this.selected)
                 return HitFlag.NoHit;
-            if ((Flags & MenuState.Opening) != MenuState.Opening)
+            if ((Flags & MenuState.Open) != MenuState.Open)
                 return HitFlag.NoHit;
 
             Rectangle handle = Rectangle.Empty;
@@ -880,7 +880,7 @@ namespace DravoTec.WinForms.Annotation {
             ObjectRect = this.ComputeAttachedBounds(ObjectRect);
             if (changed && attachInfo.Attachment != AttachMode.Elastic) {
                 int width = ObjectRect.Width * newSize.X / oldSize.X;
-                int height = ObjectRect.Height * newSize.X / oldSize.X;
+                int height = ObjectRect.Height * newSize.Y / oldSize.Y;
                 int centerX = (ObjectRect.Right + ObjectRect.Left) / 2;
                 int centerY = (ObjectRect.Bottom + ObjectRect.Top) / 2;
                 ObjectRect.X = centerX - width / 2;
@@ -1239,7 +1239,7 @@ namespace DravoTec.WinForms.Annotation {
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
         public void ResetAllowMove() {
-            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowMoveIndex, Flags & ~MenuState.Opening);
+            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowMoveIndex, Flags | MenuState.Opening);
         }
 
         private bool ShouldSerializeAllowModify() {
@@ -1251,7 +1251,7 @@ namespace DravoTec.WinForms.Annotation {
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
         public void ResetAllowModify() {
-            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowModifyIndex, Flags & ~MenuState.Open);
+            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowModifyIndex, Flags | MenuState.Open);
         }
 
         private bool ShouldSerializePlotAreaOnly() {
@@ -1273,7 +1273,7 @@ namespace DravoTec.WinForms.Annotation {
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
         public void ResetAnchor() {
-            Anchor = propertyManager.Reset<AnchorStyles>(PropertyIndex.AnchorIndex, AnchorStyles.None);
+            Anchor = propertyManager.Reset<AnchorStyles>(PropertyIndex.AnchorIndex, AnchorStyles.Top | AnchorStyles.Left);
         }
 
         private bool ShouldSerializePaintBefore() {

@@ -68,7 +68,7 @@ namespace DravoTec.WinForms.Annotation
             {
                 return HitFlag.NoHit;
             }
-            if ((Flags & MenuState.Opening) != MenuState.Opening)
+            if ((Flags & MenuState.Open) != MenuState.Open)
             {
                 return HitFlag.NoHit;
             }

@@ -13,6 +13,7 @@ namespace DravoTec.WinForms.Annotation
 public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 {
     internal Font TextFont, SavedFont;
+    internal bool FontScaled;
     internal TextBox EditBox;
 
     internal string Content;
@@ -167,8 +168,8 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
             if (!PaintedBounds.IsEmpty)
             {
-                int dx = PaintedBounds.X - NormalizedRect.X - BorderLine.Width;
-                int dy = PaintedBounds.Y - NormalizedRect.Y - BorderLine.Width;
+                int dx = PaintedBounds.X - NormalizedRect.X;
+                int dy = PaintedBounds.Y - NormalizedRect.Y;
                 textRect.X += dx;
                 textRect.Y += dy;
             }
@@ -316,6 +317,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
             catch (SecurityException)
             {
             }
+            EditBox.Dispose();
             EditBox = null;
 
             if (Container != null)
@@ -362,6 +364,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
             SavedFont = TextFont;
             TextFont = newFont;
+            FontScaled = true;
         }
 
         return ret;
@@ -372,10 +375,12 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         base.ApplyPendingRect();
 
         // undo font
-        if (SavedFont != null)
+        if (FontScaled)
         {
+            TextFont.Dispose();
             TextFont = SavedFont;
             SavedFont = null;
+            FontScaled = false;
         }
     }
 

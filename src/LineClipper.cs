@@ -30,7 +30,8 @@ namespace DravoTec.WinForms.Annotation
 
 		internal static bool ClipSegment(ref Point start, ref Point end, ref Rectangle rect)
 		{
-			if (!rect.Contains(start) && !rect.Contains(end))
+			if ((start.X < rect.Left && end.X < rect.Left) || (start.X > rect.Right && end.X > rect.Right)
+				|| (start.Y < rect.Top && end.Y < rect.Top) || (start.Y > rect.Bottom && end.Y > rect.Bottom))
 			{
 				return false;
 			}
@@ -101,7 +102,8 @@ namespace DravoTec.WinForms.Annotation
 				}
 			}
 
-			return true;
+			Rectangle bounds = Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right + 1, rect.Bottom + 1);
+			return bounds.Contains(start) && bounds.Contains(end);
 		}
 
 		private static Point IntersectVertical(ref Point start, ref Point end, ref Rectangle rect, int x)

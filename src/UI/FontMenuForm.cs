@@ -43,6 +43,7 @@ namespace DravoTec.WinForms.Annotation.UI
 			AnnotationText annotation = (AnnotationText)this.m_annotations.List.Selection[0];
 			Font font = (Font)(annotation.Font ?? new Font("Segoe UI", 9));
 			this.m_fontPicker.SelectedFont = (Font)font.Clone();
+			if (annotation.Font == null) font.Dispose();
 			this.m_fontPicker.SelectedColor = annotation.TextColor;
 		}
 		private static void setValues(Annotations annotations, Font font, Color fontColor)

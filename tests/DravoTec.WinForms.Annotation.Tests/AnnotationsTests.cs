@@ -124,6 +124,27 @@ namespace DravoTec.WinForms.Annotation.Tests
                     Assert.Equal(Red, bitmap.GetPixel(235, 235));
                     Assert.NotEqual(Red, bitmap.GetPixel(115, 115));
                 }
+
+                // a point-attached object keeps its centre and scales by each direction's DPI
+                AnnotationRectangle attached = new AnnotationRectangle { Color = Color.Red, ObjectBounds = new Rectangle(0, 0, 40, 20) };
+                chart.List.Add(attached);
+                attached.Attach((DataUnit)5.0, (DataUnit)50.0);
+                attached.Refresh();
+                Rectangle r = attached.ObjectBounds;
+                Point centre = new Point(r.Left + r.Width / 2, r.Top + r.Height / 2);
+                using (Bitmap bitmap = new Bitmap(chart.Width, chart.Height))
+                using (GraphicsEx gx = new GraphicsEx(Graphics.FromImage(bitmap)))
+                {
+                    ((DravoTec.WinForms.Internal.IChartExtension)chart.Annotations).Paint(gx, new Rectangle(Point.Empty, bitmap.Size), false, 192, 96);
+                    Assert.Equal(Red, bitmap.GetPixel(centre.X - 30, centre.Y));
+                    Assert.NotEqual(Red, bitmap.GetPixel(centre.X, centre.Y - 15));
+                }
+
+                // a text scaled for a lower DPI gets its own font back
+                AnnotationText text = new AnnotationText("Peak") { ObjectBounds = new Rectangle(300, 100, 80, 30) };
+                chart.List.Add(text);
+                chart.Paint(48).Dispose();
+                Assert.Null(text.Font);
             }
         }
 

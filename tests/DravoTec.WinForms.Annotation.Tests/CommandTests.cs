@@ -91,6 +91,9 @@ namespace DravoTec.WinForms.Annotation.Tests
                 chart.Command(25872);
                 AnnotationGroup group = Assert.IsType<AnnotationGroup>(chart.List.Single());
                 Assert.Equal(new[] { a, b }, group.List);
+                Rectangle g = group.ObjectBounds;
+                chart.Drag(g.Right, g.Bottom, g.Right + g.Width, g.Bottom + g.Height);
+                Assert.Equal(new Rectangle(2 * 100 - g.X, 2 * 100 - g.Y, 80, 40), a.ObjectBounds.Normalize());
                 chart.Command(25873);
                 Assert.Equal(2, chart.List.Count);
             }

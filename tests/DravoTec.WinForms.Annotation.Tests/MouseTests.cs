@@ -163,7 +163,7 @@ namespace DravoTec.WinForms.Annotation.Tests
         }
 
         [Fact]
-        public void HandlesAreHitOnlyOnASelectedMovableObject()
+        public void HandlesAreHitOnlyOnASelectedModifiableObject()
         {
             AnnotationRectangle box = new AnnotationRectangle { ObjectBounds = new Rectangle(100, 100, 40, 20) };
             Assert.Equal(HitFlag.NoHit, box.HitTestHandles(new Point(100, 100)));
@@ -181,6 +181,8 @@ namespace DravoTec.WinForms.Annotation.Tests
             box.Flip(false);
             Assert.Equal((HitFlag)0xA45, box.HitTestHandles(new Point(100, 120)));
             box.AllowMove = false;
+            Assert.Equal((HitFlag)0xA45, box.HitTestHandles(new Point(100, 120)));
+            box.AllowModify = false;
             Assert.Equal(HitFlag.NoHit, box.HitTestHandles(new Point(100, 120)));
         }
 

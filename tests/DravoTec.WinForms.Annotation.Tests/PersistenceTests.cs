@@ -10,7 +10,7 @@ namespace DravoTec.WinForms.Annotation.Tests
     public class PersistenceTests
     {
         // Saves the list with its own Save and reads it back into a new one with Load.
-        internal static AnnotationList RoundTrip(AnnotationList list)
+        internal static AnnotationList RoundTrip(AnnotationList list, PersistStyles readStyle = PersistStyles.None)
         {
             MemoryStream stream = new MemoryStream();
             IPersistWriter writer = new PersistBinaryWrite(stream);
@@ -18,7 +18,7 @@ namespace DravoTec.WinForms.Annotation.Tests
             ((IPersistable)list).Save(writer);
             stream.Position = 0;
             AnnotationList loaded = new AnnotationList();
-            IPersistReader reader = new PersistBinaryRead(stream);
+            IPersistReader reader = new PersistBinaryRead(stream) { Style = readStyle };
             reader.Start(loaded, "AnnotationList");
             ((IPersistable)loaded).Load(reader);
             return loaded;
@@ -55,6 +55,16 @@ namespace DravoTec.WinForms.Annotation.Tests
             AnnotationPolygon p = Assert.IsType<AnnotationPolygon>(loaded[2]);
             Assert.Equal(new[] { new Point(1, 2), new Point(30, 4), new Point(15, 40) }, p.Vertices);
             Assert.False(p.Closed);
+        }
+
+        [Fact]
+        public void PermissionsMissingFromTheStreamLoadAsTheirDefaults()
+        {
+            AnnotationList list = new AnnotationList();
+            list.Add(new AnnotationRectangle());
+            AnnotationObject loaded = RoundTrip(list, PersistStyles.NullableTags)[0];
+            Assert.True(loaded.AllowMove);
+            Assert.True(loaded.AllowModify);
         }
     }
 }
