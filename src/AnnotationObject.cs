@@ -714,7 +714,7 @@ namespace DravoTec.WinForms.Annotation {
             if (!this.VisibleFlag)
                 return;
             object previousObject = gx.CurrentObject;
-            commandId = OwnerAnnotations.m();
+            commandId = OwnerAnnotations.GetCurrentObjectId();
             gx.CurrentObject = (object)externalUIObject ?? this;
             Brush brush = CreateFillBrush();
             Pen pen = CreateOutlinePen();

@@ -47,7 +47,7 @@ namespace DravoTec.WinForms.Annotation
         /// <summary>
         /// Loads the picture from a stream; the image is kept in memory.
         /// </summary>
-        internal void a(Stream stream)
+        internal void LoadImage(Stream stream)
         {
             MemoryStream data = new MemoryStream();
             stream.CopyTo(data);

@@ -178,7 +178,7 @@ namespace DravoTec.WinForms.Annotation
 		{
 			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = this.commands;
 			commandInterface.CommandEvent += this.OnToolBarCommand;
-			System.Resources.ResourceSet resources = this.annotations.b("Commands", (System.Type)null);
+			System.Resources.ResourceSet resources = this.annotations.GetResourceSet("Commands", null);
 			commandInterface.Init(resources, 16, 25856, 26112, 26111);
 			commandInterface.DrawItem += this.DrawCommandItem;
 			commandInterface.MeasureItem += this.MeasureCommandItem;
@@ -228,7 +228,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				SoftwareFX.WinForms.Command toolBarCommand = new SoftwareFX.WinForms.Command(this.toolBarCommandId);
 				commandCollection.Add(toolBarCommand);
-				toolBarCommand.Text = this.annotations.b("Toolbar");
+				toolBarCommand.Text = this.annotations.GetString("Toolbar");
 				toolBarCommand.Style = (SoftwareFX.WinForms.CommandStyles)1;
 				toolBarCommand.ImageIndex = -1;
 				toolBarCommand.Checked = this.toolBar.Visible;
@@ -444,12 +444,12 @@ namespace DravoTec.WinForms.Annotation
 			{
 				AnnotationPicture annotationPicture = (AnnotationPicture)this.annotations.List.Selection[0];
 				System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
-				openFileDialog.Filter = this.annotations.b("PictureFilter");
+				openFileDialog.Filter = this.annotations.GetString("PictureFilter");
 				if (openFileDialog.ShowDialog(((System.Windows.Forms.Control)this.container).FindForm()) == System.Windows.Forms.DialogResult.OK)
 				{
 					annotationPicture.Refresh();
 					System.IO.Stream stream = openFileDialog.OpenFile();
-					annotationPicture.a(stream);
+					annotationPicture.LoadImage(stream);
 					if (annotationPicture.Mode == 0)
 					{
 						annotationPicture.SizeToFit();

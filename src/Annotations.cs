@@ -117,19 +117,19 @@ namespace DravoTec.WinForms.Annotation
 		}
 
 		// A string of Resources/Strings.resx
-		internal string b( string name )
+		internal string GetString( string name )
 		{
 			return new ResourceManager( ResourcePrefix + "Strings", typeof( Annotations ).Assembly ).GetString( name, CultureInfo.CurrentUICulture );
 		}
 
 		// The resource set Resources/<name>.resx of the type's assembly
-		internal ResourceSet b( string name, Type type )
+		internal ResourceSet GetResourceSet( string name, Type type )
 		{
 			return new ResourceManager( ResourcePrefix + name, ( type ?? typeof( Annotations ) ).Assembly ).GetResourceSet( CultureInfo.InvariantCulture, true, true );
 		}
 
 		// The id of the object being painted
-		internal string m()
+		internal string GetCurrentObjectId()
 		{
 			return dmList.CurrentObjectIndex.ToString( CultureInfo.InvariantCulture );
 		}

@@ -23,7 +23,7 @@ namespace DravoTec.WinForms.Annotation.Tests
                 MemoryStream stream = new MemoryStream();
                 image.Save(stream, ImageFormat.Png);
                 stream.Position = 0;
-                picture.a(stream);
+                picture.LoadImage(stream);
             }
             return picture;
         }
