@@ -65,7 +65,7 @@ namespace DravoTec.WinForms.Annotation {
         /// <summary>Constructs an AnnotationObject</summary>
         protected AnnotationObject() {
             selected = false;
-            Flags = MenuState.Opening | MenuState.Open;
+            Flags = MenuState.AllowMove | MenuState.AllowModify;
             color = Color.Transparent;
             BorderLine = new Line(DefaultBorderElementColor);
             BorderLine.Color = Color.Black;
@@ -151,9 +151,9 @@ namespace DravoTec.WinForms.Annotation {
         /// Allow the annotation to be moved by user dragging.
         /// </summary>
         public bool AllowMove {
-            get { return (Flags & MenuState.Opening) == MenuState.Opening; }
+            get { return (Flags & MenuState.AllowMove) == MenuState.AllowMove; }
             set {
-                Flags = LineClipper.SetOrClearFlags(Flags, MenuState.Opening, value);
+                Flags = LineClipper.SetOrClearFlags(Flags, MenuState.AllowMove, value);
             }
         }
 
@@ -161,9 +161,9 @@ namespace DravoTec.WinForms.Annotation {
         /// Allow the annotation to be edited by user dragging.
         /// </summary>
         public bool AllowModify {
-            get { return (Flags & MenuState.Open) == MenuState.Open; }
+            get { return (Flags & MenuState.AllowModify) == MenuState.AllowModify; }
             set {
-                Flags = LineClipper.SetOrClearFlags(Flags, MenuState.Open, value);
+                Flags = LineClipper.SetOrClearFlags(Flags, MenuState.AllowModify, value);
             }
         }
 
@@ -657,8 +657,8 @@ namespace DravoTec.WinForms.Annotation {
                 return HitFlag.NoHit;
 
             int flags = 0x20;
-            if ((Flags & MenuState.Opening) == MenuState.Opening) flags |= 0x11;
-            if ((Flags & MenuState.Open) == MenuState.Open) flags |= 0x4000;
+            if ((Flags & MenuState.AllowMove) == MenuState.AllowMove) flags |= 0x11;
+            if ((Flags & MenuState.AllowModify) == MenuState.AllowModify) flags |= 0x4000;
             return (HitFlag)flags;
         }
 
@@ -667,7 +667,7 @@ namespace DravoTec.WinForms.Annotation {
                 return HitFlag.NoHit;
             if (!this.selected)
                 return HitFlag.NoHit;
-            if ((Flags & MenuState.Open) != MenuState.Open)
+            if ((Flags & MenuState.AllowModify) != MenuState.AllowModify)
                 return HitFlag.NoHit;
 
             Rectangle handle = Rectangle.Empty;
@@ -1115,7 +1115,7 @@ namespace DravoTec.WinForms.Annotation {
                 if (propertyManager.ShouldSerialize(reader, PropertyIndex.AllowMoveIndex)) {
                     bool allowMove = false;
                     valid = reader.Read("AllowMove", ref allowMove);
-                    MenuState moveFlags = allowMove ? (Flags | MenuState.Opening) : (Flags & ~MenuState.Opening);
+                    MenuState moveFlags = allowMove ? (Flags | MenuState.AllowMove) : (Flags & ~MenuState.AllowMove);
                     if (valid) Flags = propertyManager.Set<MenuState>(moveFlags, PropertyIndex.AllowMoveIndex);
                 }
                 if (refTypesNullable && !valid) ResetAllowMove();
@@ -1124,7 +1124,7 @@ namespace DravoTec.WinForms.Annotation {
                 if (propertyManager.ShouldSerialize(reader, PropertyIndex.AllowModifyIndex)) {
                     bool allowModify = false;
                     valid = reader.Read("AllowModify", ref allowModify);
-                    MenuState modifyFlags = allowModify ? (Flags | MenuState.Open) : (Flags & ~MenuState.Open);
+                    MenuState modifyFlags = allowModify ? (Flags | MenuState.AllowModify) : (Flags & ~MenuState.AllowModify);
                     if (valid) Flags = propertyManager.Set<MenuState>(modifyFlags, PropertyIndex.AllowModifyIndex);
                 }
                 if (refTypesNullable && !valid) ResetAllowModify();
@@ -1239,7 +1239,7 @@ namespace DravoTec.WinForms.Annotation {
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
         public void ResetAllowMove() {
-            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowMoveIndex, Flags | MenuState.Opening);
+            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowMoveIndex, Flags | MenuState.AllowMove);
         }
 
         private bool ShouldSerializeAllowModify() {
@@ -1251,7 +1251,7 @@ namespace DravoTec.WinForms.Annotation {
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
         public void ResetAllowModify() {
-            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowModifyIndex, Flags | MenuState.Open);
+            Flags = propertyManager.Reset<MenuState>(PropertyIndex.AllowModifyIndex, Flags | MenuState.AllowModify);
         }
 
         private bool ShouldSerializePlotAreaOnly() {

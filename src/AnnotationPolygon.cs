@@ -68,7 +68,7 @@ namespace DravoTec.WinForms.Annotation
             {
                 return HitFlag.NoHit;
             }
-            if ((Flags & MenuState.Open) != MenuState.Open)
+            if ((Flags & MenuState.AllowModify) != MenuState.AllowModify)
             {
                 return HitFlag.NoHit;
             }

@@ -234,7 +234,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         if ((int)hit > 0)
             return hit;
 
-        if (EditBox == null && (Flags & MenuState.Open) == MenuState.Open)
+        if (EditBox == null && (Flags & MenuState.AllowModify) == MenuState.AllowModify)
         {
             textRect = TextRect;
 
@@ -250,10 +250,10 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
         hit = HitFlag.Select;
 
-        if ((Flags & MenuState.Opening) == MenuState.Opening)
+        if ((Flags & MenuState.AllowMove) == MenuState.AllowMove)
             hit |= HitFlag.Select | HitFlag.Move;
 
-        if ((Flags & MenuState.Open) == MenuState.Open)
+        if ((Flags & MenuState.AllowModify) == MenuState.AllowModify)
             hit |= HitFlag.Modify;
 
         return hit;

@@ -413,11 +413,11 @@ namespace DravoTec.WinForms.Annotation
 				MenuState state;
 				if (this.commands[25882].Checked)
 				{
-					state = MenuState.Open;
+					state = MenuState.AllowModify;
 				}
 				else
 				{
-					state = MenuState.Opening | MenuState.Open;
+					state = MenuState.AllowMove | MenuState.AllowModify;
 				}
 				this.annotations.List.Selection.SetAttributeValue(StdAttr.Enable, 0, state);
 				this.UpdateCommandStates();
@@ -555,7 +555,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				this.commands[25856 + typeIndex].Checked = true;
 			}
-			MenuState state = MenuState.Opening | MenuState.Open;
+			MenuState state = MenuState.AllowMove | MenuState.AllowModify;
 			bool enabled = this.annotations.List.HasSelection();
 			if (enabled)
 			{
@@ -563,7 +563,7 @@ namespace DravoTec.WinForms.Annotation
 				{
 					MenuState objectState = (MenuState)annotationObject.GetAttribute(StdAttr.Enable, 0);
 					state &= objectState;
-					if ((objectState & MenuState.Open) == 0)
+					if ((objectState & MenuState.AllowModify) == 0)
 					{
 						enabled = false;
 					}
@@ -580,7 +580,7 @@ namespace DravoTec.WinForms.Annotation
 			this.commands[25883].Enabled = enabled;
 			this.commands[25867].Enabled = enabled;
 			this.commands[25868].Enabled = enabled;
-			bool canChange = (state & MenuState.Open) != 0;
+			bool canChange = (state & MenuState.AllowModify) != 0;
 			this.commands[25865].Enabled = canChange;
 			this.commands[25866].Enabled = canChange;
 			bool canGroup = this.annotations.List.IsMultiSelection();
@@ -622,7 +622,7 @@ namespace DravoTec.WinForms.Annotation
 			this.commands[25872].Enabled = canGroup;
 			this.commands[25873].Enabled = canUngroup;
 			this.commands[25872].Checked = canUngroup;
-			this.commands[25882].Checked = (state & MenuState.Opening) == 0;
+			this.commands[25882].Checked = (state & MenuState.AllowMove) == 0;
 			if (!canGroup)
 			{
 				AnnotationObject selected = this.annotations.List.Selection[0];

@@ -2,8 +2,8 @@ namespace DravoTec.WinForms.Annotation
 {
 	internal enum MenuState
 	{
-		Closed,
-		Opening,
-		Open,
+		None,
+		AllowMove,
+		AllowModify,
 	}
 }
