@@ -189,10 +189,10 @@ namespace DravoTec.WinForms.Annotation
 		internal override void DrawDragFeedback(IGraphicsEx gx)
 		{
 			if (VisibleFlag)
-				Selection.PaintAll(gx);
+				Selection.DrawDragFeedback(gx);
 		}
 
-		internal override bool AllowsInteraction()
+		internal override bool IsGroup()
 		{
 			return true;
 		}
@@ -200,7 +200,7 @@ namespace DravoTec.WinForms.Annotation
 		internal override void MoveByCommit(int sourceIndex, int targetIndex, bool bringToFront, bool sendToBack)
 		{
 			base.MoveByCommit(sourceIndex, targetIndex, bringToFront, sendToBack);
-			Selection.ApplyPosition(sourceIndex, targetIndex, bringToFront, sendToBack);
+			Selection.MoveAll(sourceIndex, targetIndex, bringToFront, sendToBack);
 		}
 
 		internal override void ResizeBy(int dx, int dy, bool cancel, HitFlag hitFlag, bool constrain)
@@ -221,7 +221,7 @@ namespace DravoTec.WinForms.Annotation
 				else
 					axis = r.Left + r.Right;
 			}
-			Selection.UpdateState(vertical, axis);
+			Selection.FlipAll(vertical, axis);
 		}
 
 		internal override void RotateAroundPoint(bool cancel, Point ptDif) 
@@ -232,7 +232,7 @@ namespace DravoTec.WinForms.Annotation
 				ptDif.X = (r.Left + r.Right) / 2; ptDif.Y = (r.Top + r.Bottom) / 2;
 			}
 			base.RotateAroundPoint(cancel, ptDif);
-			Selection.ProcessPointer(cancel, ptDif);
+			Selection.RotateAll(cancel, ptDif);
 		}
 
 		internal override void SetBoundsAndRefresh(Rectangle newRect, bool cancel)

@@ -39,7 +39,7 @@ namespace DravoTec.WinForms.Annotation
 		internal Type ObjectType;
 		internal Color ObjectColor;
 		internal Color BorderColor;
-		internal bool IsAnchored;
+		internal bool EnableUI;
 		internal Point DragOrigin;
 		internal Point LastPoint;
 		internal HitFlag HitState;
@@ -84,7 +84,7 @@ namespace DravoTec.WinForms.Annotation
 			Selection = new SelectionList( annotations );
 			dmObjectsBounds = Rectangle.Empty;
 			DefaultAttach = AttachMode.Point;
-			IsAnchored = false;
+			EnableUI = false;
 		}
 		
 		public AnnotationList() : this(null)
@@ -279,7 +279,7 @@ namespace DravoTec.WinForms.Annotation
 						graphics.Clip = savedClip;
 				}
 
-				if ( IsAnchored && !hideSelection && Selection.Contains( item ) )
+				if ( EnableUI && !hideSelection && Selection.Contains( item ) )
 				{
 					if ( emptyRect )
 					{
@@ -352,7 +352,7 @@ namespace DravoTec.WinForms.Annotation
 			return Selection.Count > 1;
 		}
 
-		internal bool IsSingleObjectSelected()
+		internal bool IsGroupSelected()
 		{
 			if ( HasSelection() == false )
 				return false;
@@ -360,7 +360,7 @@ namespace DravoTec.WinForms.Annotation
 			if ( IsMultiSelection() )
 				return false;
 
-			return Selection [0].AllowsInteraction();
+			return Selection [0].IsGroup();
 		}
 
 		internal void UpdateSelection( bool newmode )
@@ -389,10 +389,10 @@ namespace DravoTec.WinForms.Annotation
 				ActiveObject.ApplySelectedState( true );
 		}
 
-		internal void MoveSelection( int left, int top, bool fixedpos )
+		internal void MoveSelection( int dx, int dy, bool commit )
 		{
 			isModified = true;
-			Selection.ApplyPosition( left, top, fixedpos, true );
+			Selection.MoveAll( dx, dy, commit, true );
 		}
 
 		internal bool DeleteSelectedObjects()
@@ -420,10 +420,10 @@ namespace DravoTec.WinForms.Annotation
 			return true;
 		}
 
-		internal void MoveSelectionByHit( int x, int y, bool multiple, HitFlag hitType )
+		internal void ResizeSelection( int dx, int dy, bool commit, HitFlag handle )
 		{
 			isModified = true;
-			Selection.HitTestAll( x, y, multiple, hitType );
+			Selection.ResizeAll( dx, dy, commit, handle );
 		}
 
 		internal void GroupSelectedObjects()
@@ -451,7 +451,7 @@ namespace DravoTec.WinForms.Annotation
 
 		internal void UngroupSelectedObjects()
 		{
-			if ( IsSingleObjectSelected() == false )
+			if ( IsGroupSelected() == false )
 				return;
 
 			isModified = true;
@@ -500,7 +500,7 @@ namespace DravoTec.WinForms.Annotation
 			UpdateSelection( false );
 		}
 
-		internal void SyncWithSelection()
+		internal void SendSelectedToBack()
 		{
 			ArrayList others = new ArrayList( Count );
 
@@ -545,7 +545,7 @@ namespace DravoTec.WinForms.Annotation
 			UpdateSelection( true );
 		}
 
-		internal AnnotationObject HitTest2( Point point, ref HitFlag flags )
+		internal AnnotationObject HitTestWithHandles( Point point, ref HitFlag flags )
 		{
 			for ( int i = Selection.Count - 1; i >= 0; i-- )
 			{
@@ -725,7 +725,7 @@ namespace DravoTec.WinForms.Annotation
 					return true;
 				}
 
-				AnnotationObject anno = HitObject = HitTest2( point, ref HitState );
+				AnnotationObject anno = HitObject = HitTestWithHandles( point, ref HitState );
 
 				if ( anno != null )
 				{
@@ -759,10 +759,10 @@ namespace DravoTec.WinForms.Annotation
 			}
 			else
 			{
-				MoveSelectionByHit( delta.Width, delta.Height, false, HitState );
+				ResizeSelection( delta.Width, delta.Height, false, HitState );
 			}
 
-			Selection.PaintAll( g );
+			Selection.DrawDragFeedback( g );
 			((IDisposable) g).Dispose();
 			clip.Dispose();
 
@@ -811,7 +811,7 @@ namespace DravoTec.WinForms.Annotation
 			}
 			else
 			{
-				MoveSelectionByHit( delta.Width, delta.Height, true, HitState );
+				ResizeSelection( delta.Width, delta.Height, true, HitState );
 			}
 
 			UpdateSelection( false );

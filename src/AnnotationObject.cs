@@ -775,7 +775,7 @@ namespace DravoTec.WinForms.Annotation {
                 InvalidateWindow();
         }
 
-        internal virtual bool AllowsInteraction() {
+        internal virtual bool IsGroup() {
             return false;
         }
 

@@ -373,7 +373,7 @@ namespace DravoTec.WinForms.Annotation
 				this.annotations.List.BringSelectedToFront();
 				break;
 			case AnnCommandID.SendToBack:
-				this.annotations.List.SyncWithSelection();
+				this.annotations.List.SendSelectedToBack();
 				break;
 			case AnnCommandID.Group:
 				this.annotations.List.GroupSelectedObjects();
@@ -387,22 +387,22 @@ namespace DravoTec.WinForms.Annotation
 				break;
 			case AnnCommandID.FlipVertical:
 				this.annotations.List.UpdateSelection(true);
-				this.annotations.List.Selection.UpdateState(false, -1);
+				this.annotations.List.Selection.FlipAll(false, -1);
 				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.FlipHorizontal:
 				this.annotations.List.UpdateSelection(true);
-				this.annotations.List.Selection.UpdateState(true, -1);
+				this.annotations.List.Selection.FlipAll(true, -1);
 				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.RotateRight:
 				this.annotations.List.UpdateSelection(true);
-				this.annotations.List.Selection.ProcessPointer(true, Point.Empty);
+				this.annotations.List.Selection.RotateAll(true, Point.Empty);
 				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.RotateLeft:
 				this.annotations.List.UpdateSelection(true);
-				this.annotations.List.Selection.ProcessPointer(false, Point.Empty);
+				this.annotations.List.Selection.RotateAll(false, Point.Empty);
 				this.annotations.List.UpdateSelection(false);
 				break;
 			case AnnCommandID.Detach:
@@ -618,7 +618,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				return;
 			}
-			bool canUngroup = this.annotations.List.IsSingleObjectSelected();
+			bool canUngroup = this.annotations.List.IsGroupSelected();
 			this.commands[25872].Enabled = canGroup;
 			this.commands[25873].Enabled = canUngroup;
 			this.commands[25872].Checked = canUngroup;

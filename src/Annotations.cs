@@ -73,10 +73,10 @@ namespace DravoTec.WinForms.Annotation
 		/// </summary>
 		public bool EnableUI
 		{
-			get { return dmList.IsAnchored; }
+			get { return dmList.EnableUI; }
 			set
 			{
-				dmList.IsAnchored = value;
+				dmList.EnableUI = value;
 				if ( dmContainer != null )
 					dmContainer.Invalidate( Rectangle.Empty );
 			}
@@ -150,7 +150,7 @@ namespace DravoTec.WinForms.Annotation
 		bool ShowContextMenu( Point point )
 		{
 			HitFlag hit = HitFlag.NoHit;
-			AnnotationObject item = dmList.HitTest2( point, ref hit );
+			AnnotationObject item = dmList.HitTestWithHandles( point, ref hit );
 
 			if ( item == null )
 				return false;
@@ -224,7 +224,7 @@ namespace DravoTec.WinForms.Annotation
 				return true;
 			}
 
-			dmList.HitObject = dmList.HitTest2( point, ref dmList.HitState );
+			dmList.HitObject = dmList.HitTestWithHandles( point, ref dmList.HitState );
 
 			if ( dmList.HitObject != null )
 				dmList.BeginMouseDrag( point, ( modifiers & Keys.Shift ) == Keys.Shift );

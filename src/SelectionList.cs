@@ -59,10 +59,10 @@ namespace DravoTec.WinForms.Annotation
 			return bounds;
 		}
 
-		internal void ApplyPosition (int left, int top, bool drawSelections, bool drawEditTags)
+		internal void MoveAll (int dx, int dy, bool commit, bool reAttach)
 		{
 			foreach (AnnotationObject annotation in this)
-				annotation.MoveByCommit (left, top, drawSelections, drawEditTags);
+				annotation.MoveByCommit (dx, dy, commit, reAttach);
 		}
 
 		internal void DrawAll (IGraphicsEx graphics)
@@ -71,7 +71,7 @@ namespace DravoTec.WinForms.Annotation
 				annotation.PaintObject (graphics);
 		}
 
-		internal void PaintAll (IGraphicsEx graphics)
+		internal void DrawDragFeedback (IGraphicsEx graphics)
 		{
 			try
 			{
@@ -85,22 +85,22 @@ namespace DravoTec.WinForms.Annotation
 			}
 		}
 
-		internal void UpdateState (bool value, int pos)
+		internal void FlipAll (bool horizontal, int position)
 		{
 			foreach (AnnotationObject annotation in this)
-				annotation.FlipInPlane (value, pos);
+				annotation.FlipInPlane (horizontal, position);
 		}
 
-		internal void ProcessPointer (bool value, Point atMousePoint)
+		internal void RotateAll (bool clockWise, Point center)
 		{
 			foreach (AnnotationObject annotation in this)
-				annotation.RotateAroundPoint (value, atMousePoint);
+				annotation.RotateAroundPoint (clockWise, center);
 		}
 
-		internal void HitTestAll (int top, int left, bool select, HitFlag hitResults)
+		internal void ResizeAll (int dx, int dy, bool commit, HitFlag handle)
 		{
 			foreach (AnnotationObject annotation in this)
-				annotation.ResizeByHandle (top, left, select, hitResults);
+				annotation.ResizeByHandle (dx, dy, commit, handle);
 		}
 
 		internal void AttachAll (AttachMode attachMode)
