@@ -42,11 +42,11 @@ namespace DravoTec.WinForms.Annotation
 		{
 		}
 
-		internal override bool ResizeProportionally(Point ptHit, Point precision)
+		internal override bool ResizeProportionally(Point newSize, Point oldSize)
 		{
-			bool ok = base.ResizeProportionally(ptHit, precision);
+			bool ok = base.ResizeProportionally(newSize, oldSize);
 			foreach (AnnotationObject ann in Selection)
-				ok |= ann.ResizeProportionally(ptHit, precision);
+				ok |= ann.ResizeProportionally(newSize, oldSize);
 			return ok;
 		}
 
@@ -197,45 +197,45 @@ namespace DravoTec.WinForms.Annotation
 			return true;
 		}
 
-		internal override void MoveByCommit(int sourceIndex, int targetIndex, bool bringToFront, bool sendToBack)
+		internal override void MoveByCommit(int dx, int dy, bool commit, bool reAttach)
 		{
-			base.MoveByCommit(sourceIndex, targetIndex, bringToFront, sendToBack);
-			Selection.MoveAll(sourceIndex, targetIndex, bringToFront, sendToBack);
+			base.MoveByCommit(dx, dy, commit, reAttach);
+			Selection.MoveAll(dx, dy, commit, reAttach);
 		}
 
-		internal override void ResizeBy(int dx, int dy, bool cancel, HitFlag hitFlag, bool constrain)
+		internal override void ResizeBy(int dx, int dy, bool commit, HitFlag handle, bool reAttach)
 		{
-			if (!cancel)
-				base.ResizeBy(dx, dy, cancel, hitFlag, constrain);
-			SetBoundsAndRefresh(ObjectRect, cancel);
+			if (!commit)
+				base.ResizeBy(dx, dy, commit, handle, reAttach);
+			SetBoundsAndRefresh(ObjectRect, commit);
 		}
 
-		internal override void FlipInPlane(bool vertical, int axis)
+		internal override void FlipInPlane(bool horizontal, int position)
 		{
-			base.FlipInPlane(vertical, axis);
-			if (axis == -1)
+			base.FlipInPlane(horizontal, position);
+			if (position == -1)
 			{
 				Rectangle r = ObjectRect;
-				if (vertical)
-					axis = r.Top + r.Bottom;
+				if (horizontal)
+					position = r.Top + r.Bottom;
 				else
-					axis = r.Left + r.Right;
+					position = r.Left + r.Right;
 			}
-			Selection.FlipAll(vertical, axis);
+			Selection.FlipAll(horizontal, position);
 		}
 
-		internal override void RotateAroundPoint(bool cancel, Point ptDif) 
+		internal override void RotateAroundPoint(bool clockWise, Point center) 
 		{
-			if (ptDif.IsEmpty) 
+			if (center.IsEmpty) 
 			{
 				Rectangle r = ObjectRect;
-				ptDif.X = (r.Left + r.Right) / 2; ptDif.Y = (r.Top + r.Bottom) / 2;
+				center.X = (r.Left + r.Right) / 2; center.Y = (r.Top + r.Bottom) / 2;
 			}
-			base.RotateAroundPoint(cancel, ptDif);
-			Selection.RotateAll(cancel, ptDif);
+			base.RotateAroundPoint(clockWise, center);
+			Selection.RotateAll(clockWise, center);
 		}
 
-		internal override void SetBoundsAndRefresh(Rectangle newRect, bool cancel)
+		internal override void SetBoundsAndRefresh(Rectangle newRect, bool commit)
 		{
 			Size orgSize = Size.Empty;
 			Point orgPos = Point.Empty;
@@ -243,7 +243,7 @@ namespace DravoTec.WinForms.Annotation
 			Point prevPos = Position;
 			Size  prevSize = Size;
 
-			base.SetBoundsAndRefresh(newRect, cancel);
+			base.SetBoundsAndRefresh(newRect, commit);
 
 			orgSize.Width = newRect.Right - newRect.Left;
 			orgSize.Height = newRect.Bottom - newRect.Top;
@@ -256,7 +256,7 @@ namespace DravoTec.WinForms.Annotation
 				newR.Width = orgSize.Width * (oldR.Right - prevPos.X) / prevSize.Width + orgPos.X - newR.X;
 				newR.Y = orgSize.Height *(oldR.Top - prevPos.Y) / prevSize.Height + orgPos.Y;
 				newR.Height = orgSize.Height *(oldR.Bottom - prevPos.Y) / prevSize.Height + orgPos.Y - newR.Y;
-				ann.SetBoundsAndRefresh(newR, cancel);
+				ann.SetBoundsAndRefresh(newR, commit);
 			}
 		}
 

@@ -100,7 +100,7 @@ namespace DravoTec.WinForms.Annotation
                 pge.PaintRectangle(Brushes.Black, (Pen)null, handle);
             }
         }
-        internal override void MoveByCommit(int dx, int dy, bool finished, bool notify)
+        internal override void MoveByCommit(int dx, int dy, bool commit, bool reAttach)
         {
             Rectangle current = ObjectRect;
             Rectangle stored = StoredRect;
@@ -114,7 +114,7 @@ namespace DravoTec.WinForms.Annotation
                     vertices[index].Y += dy - offsetY;
                 }
             }
-            base.MoveByCommit(dx, dy, finished, notify);
+            base.MoveByCommit(dx, dy, commit, reAttach);
         }
         internal override HitFlag HitTestOffset(int x, int y)
         {
@@ -129,7 +129,7 @@ namespace DravoTec.WinForms.Annotation
             RecalcBounds();
             return HitFlag.Capture;
         }
-        internal override void ResizeBy(int dx, int dy, bool finished, HitFlag hitFlag, bool notify)
+        internal override void ResizeBy(int dx, int dy, bool commit, HitFlag handle, bool reAttach)
         {
             if (vertexCount == 0)
             {
@@ -139,25 +139,25 @@ namespace DravoTec.WinForms.Annotation
             {
                 return;
             }
-            firstMove = !finished;
+            firstMove = !commit;
             vertices[vertexIndex] = movingPoint;
-            if ((hitFlag & HitFlag.SizeUp) == HitFlag.SizeUp)
+            if ((handle & HitFlag.SizeUp) == HitFlag.SizeUp)
             {
                 vertices[vertexIndex].Y += dy;
             }
-            else if ((hitFlag & HitFlag.SizeDown) == HitFlag.SizeDown)
+            else if ((handle & HitFlag.SizeDown) == HitFlag.SizeDown)
             {
                 vertices[vertexIndex].Y += dy;
             }
-            if ((hitFlag & HitFlag.SizeLeft) == HitFlag.SizeLeft)
+            if ((handle & HitFlag.SizeLeft) == HitFlag.SizeLeft)
             {
                 vertices[vertexIndex].X += dx;
             }
-            else if ((hitFlag & HitFlag.SizeRight) == HitFlag.SizeRight)
+            else if ((handle & HitFlag.SizeRight) == HitFlag.SizeRight)
             {
                 vertices[vertexIndex].X += dx;
             }
-            if (!finished)
+            if (!commit)
             {
                 return;
             }
@@ -171,7 +171,7 @@ namespace DravoTec.WinForms.Annotation
                 vertices = array;
             }
             CalcBounds();
-            CommitBounds(notify);
+            CommitBounds(reAttach);
         }
         internal override void RotateAroundPoint(bool clockwise, Point center)
         {
@@ -191,11 +191,11 @@ namespace DravoTec.WinForms.Annotation
             }
             CommitAttachedBounds();
         }
-        internal override void FlipInPlane(bool vertical, int axis)
+        internal override void FlipInPlane(bool horizontal, int position)
         {
-            base.FlipInPlane(vertical, axis);
+            base.FlipInPlane(horizontal, position);
             Point center = Point.Empty;
-            if (axis < 0)
+            if (position < 0)
             {
                 Rectangle bounds = ObjectRect;
                 center.X = (bounds.Left + bounds.Right + 1) / 2;
@@ -203,12 +203,12 @@ namespace DravoTec.WinForms.Annotation
             }
             else
             {
-                center.X = axis;
-                center.Y = axis;
+                center.X = position;
+                center.Y = position;
             }
             for (int index = 0; index < vertexCount; index++)
             {
-                if (vertical)
+                if (horizontal)
                 {
                     vertices[index].Y = center.Y - (vertices[index].Y - center.Y);
                 }
@@ -243,9 +243,9 @@ namespace DravoTec.WinForms.Annotation
             int lastVertex = vertexCount - 1;
             for (int index = 0; index < lastVertex; index++)
             {
-                Point point2 = vertices[index];
-                Point point3 = vertices[index + 1];
-                pge.DrawLine(Pens.Black, point2.X, point2.Y, point3.X, point3.Y);
+                Point start = vertices[index];
+                Point end = vertices[index + 1];
+                pge.DrawLine(Pens.Black, start.X, start.Y, end.X, end.Y);
             }
             if (closed && vertexCount > 2 && !isMoving)
             {
@@ -255,10 +255,10 @@ namespace DravoTec.WinForms.Annotation
             }
             InvalidateWindow();
         }
-        internal override bool ResizeProportionally(Point size, Point orig)
+        internal override bool ResizeProportionally(Point newSize, Point oldSize)
         {
             Rectangle oldBounds = ObjectRect;
-            bool result = base.ResizeProportionally(size, orig);
+            bool result = base.ResizeProportionally(newSize, oldSize);
             if (vertices == null)
             {
                 return result;
@@ -269,8 +269,8 @@ namespace DravoTec.WinForms.Annotation
                 vertices.CopyTo(savedVertices, 0);
                 for (int index = 0; index < vertexCount; index++)
                 {
-                    vertices[index].X = vertices[index].X * size.X / orig.X;
-                    vertices[index].Y = vertices[index].Y * size.Y / orig.Y;
+                    vertices[index].X = vertices[index].X * newSize.X / oldSize.X;
+                    vertices[index].Y = vertices[index].Y * newSize.Y / oldSize.Y;
                 }
             }
             else if (IsAttached)

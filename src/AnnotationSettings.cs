@@ -77,27 +77,27 @@ namespace DravoTec.WinForms.Annotation
       return container;
     }
 
-    void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter writer, int depth, int index, bool includeAll, out bool dirty, out bool modified)
+    void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter writer, int depth, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
     {
-      _ResolveNestedProperties(writer, depth, index, includeAll, out dirty, out modified);
+      _ResolveNestedProperties(writer, depth, index, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
     }
 
-    void _ResolveNestedProperties(BinaryWriter writer, int depth, int index, bool includeAll, out bool dirty, out bool modified)
+    void _ResolveNestedProperties(BinaryWriter writer, int depth, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
     {
       _m_Manager.SaveState(writer, depth, index);
-      dirty = modified = false;
-      _MakeNestedPropertiesContainer().ResolveNestedProperties(ref _m_Manager, writer, depth + 1, 0, includeAll, ref dirty, ref modified);
+      isAnyPropertySet = isAnyPropertyDirty = false;
+      _MakeNestedPropertiesContainer().ResolveNestedProperties(ref _m_Manager, writer, depth + 1, 0, reverseOperations, ref isAnyPropertySet, ref isAnyPropertyDirty);
     }
 
-    void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader reader, int depth, int index, bool includeAll)
+    void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader reader, int depth, int index, bool reverseOperations)
     {
-      _RestorePropertyManagers(reader, depth, index, includeAll);
+      _RestorePropertyManagers(reader, depth, index, reverseOperations);
     }
 
-    void _RestorePropertyManagers(BinaryReader reader, int depth, int index, bool includeAll)
+    void _RestorePropertyManagers(BinaryReader reader, int depth, int index, bool reverseOperations)
     {
       _m_Manager.RestoreFromState(reader, depth, index);
-      _MakeNestedPropertiesContainer().RestorePropertyManagers(ref _m_Manager, reader, depth + 1, 0, includeAll);
+      _MakeNestedPropertiesContainer().RestorePropertyManagers(ref _m_Manager, reader, depth + 1, 0, reverseOperations);
     }
 
     void _ResetDirty()

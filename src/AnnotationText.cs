@@ -154,9 +154,9 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         drawText.Dispose();
     }
 
-    internal override void ResizeBy(int x, int y, bool modified, HitFlag hf, bool inverted)
+    internal override void ResizeBy(int dx, int dy, bool commit, HitFlag handle, bool reAttach)
     {
-        base.ResizeBy(x, y, modified, hf, inverted);
+        base.ResizeBy(dx, dy, commit, handle, reAttach);
         NeedsFit = false;
     }
 
@@ -259,12 +259,12 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         return hit;
     }
 
-    internal override void ApplySelectedState(bool attach)
+    internal override void ApplySelectedState(bool isSelected)
     {
-        if ((EditBox != null) == attach)
+        if ((EditBox != null) == isSelected)
             return;
 
-        if (attach)
+        if (isSelected)
         {
             EditBox = new TextBox();
             EditBox.Font = this.MyFont;
@@ -336,9 +336,9 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         InvalidateWindow();
     }
 
-    internal override void RotateAroundPoint(bool attach, Point d)
+    internal override void RotateAroundPoint(bool clockWise, Point center)
     {
-        if (attach)
+        if (clockWise)
         {
             Rotation = (Rotation + 3) % 4;
         }
@@ -347,20 +347,20 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
             Rotation = (Rotation + 1) % 4;
         }
 
-        base.RotateAroundPoint (attach, d);
+        base.RotateAroundPoint (clockWise, center);
     }
 
-    internal override bool ResizeProportionally(Point p, Point c)
+    internal override bool ResizeProportionally(Point newSize, Point oldSize)
     {
-        bool ret = base.ResizeProportionally(p, c);
+        bool ret = base.ResizeProportionally(newSize, oldSize);
 
-        if (ret && p.Y < c.Y)
+        if (ret && newSize.Y < oldSize.Y)
         {
             // resize font etc
             Font nf = this.MyFont;
 
             Font newFont = new Font
-                (nf.FontFamily, nf.SizeInPoints * 96f / 72f * p.Y / c.Y, nf.Style, GraphicsUnit.Pixel, nf.GdiCharSet, nf.GdiVerticalFont);
+                (nf.FontFamily, nf.SizeInPoints * 96f / 72f * newSize.Y / oldSize.Y, nf.Style, GraphicsUnit.Pixel, nf.GdiCharSet, nf.GdiVerticalFont);
 
             SavedFont = TextFont;
             TextFont = newFont;

@@ -12,28 +12,28 @@ namespace DravoTec.WinForms.Annotation
 			return containerCollection;
 		}
 		
-		protected virtual void SaveProperties(System.IO.BinaryWriter writer, int level, int index, bool force, out bool dirty, out bool changed)
+		protected virtual void SaveProperties(System.IO.BinaryWriter writer, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
 		{
 			this.propertyManager.SaveState(writer, level, index);
-			changed = false;
-			dirty = changed;
-			this.GetContainers().ResolveNestedProperties(ref this.propertyManager, writer, level + 1, 0, force, ref dirty, ref changed);
+			isAnyPropertyDirty = false;
+			isAnyPropertySet = isAnyPropertyDirty;
+			this.GetContainers().ResolveNestedProperties(ref this.propertyManager, writer, level + 1, 0, reverseOperations, ref isAnyPropertySet, ref isAnyPropertyDirty);
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.ResolveNestedProperties(System.IO.BinaryWriter writer, int level, int index, bool force, out bool dirty, out bool changed)
+		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.ResolveNestedProperties(System.IO.BinaryWriter writer, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
 		{
-			this.SaveProperties(writer, level, index, force, out dirty, out changed);
+			this.SaveProperties(writer, level, index, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
 		}
 		
-		protected virtual void RestoreProperties(System.IO.BinaryReader reader, int level, int index, bool force)
+		protected virtual void RestoreProperties(System.IO.BinaryReader reader, int level, int index, bool reverseOperations)
 		{
 			this.propertyManager.RestoreFromState(reader, level, index);
-			this.GetContainers().RestorePropertyManagers(ref this.propertyManager, reader, level + 1, 0, force);
+			this.GetContainers().RestorePropertyManagers(ref this.propertyManager, reader, level + 1, 0, reverseOperations);
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.RestorePropertyManagers(System.IO.BinaryReader reader, int level, int index, bool force)
+		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.RestorePropertyManagers(System.IO.BinaryReader reader, int level, int index, bool reverseOperations)
 		{
-			this.RestoreProperties(reader, level, index, force);
+			this.RestoreProperties(reader, level, index, reverseOperations);
 		}
 		
 		protected virtual void ResetDirtyState()
