@@ -62,18 +62,18 @@ namespace DravoTec.WinForms.Annotation
 			}
 			Rectangle handle = Rectangle.Empty;
 			Rectangle bounds = this.ObjectRect;
-			handle.Y = bounds.Top - 3;
-			handle.X = bounds.Left - 3;
-			handle.Width = 6;
-			handle.Height = 6;
+			handle.Y = bounds.Top - HandleOffset;
+			handle.X = bounds.Left - HandleOffset;
+			handle.Width = 2 * HandleOffset;
+			handle.Height = 2 * HandleOffset;
 			if (handle.Contains(point))
 			{
 				return StartHandleHit;
 			}
-			handle.Y = bounds.Bottom - 3;
-			handle.X = bounds.Right - 3;
-			handle.Width = 6;
-			handle.Height = 6;
+			handle.Y = bounds.Bottom - HandleOffset;
+			handle.X = bounds.Right - HandleOffset;
+			handle.Width = 2 * HandleOffset;
+			handle.Height = 2 * HandleOffset;
 			if (handle.Contains(point))
 			{
 				return EndHandleHit;
@@ -88,15 +88,15 @@ namespace DravoTec.WinForms.Annotation
 		{
 			System.Drawing.Rectangle rectangle = Rectangle.Empty;
 			System.Drawing.Rectangle bounds = this.ObjectRect;
-			rectangle.Y = bounds.Top - 3;
-			rectangle.X = bounds.Left - 3;
-			rectangle.Width = 6;
-			rectangle.Height = 6;
+			rectangle.Y = bounds.Top - HandleOffset;
+			rectangle.X = bounds.Left - HandleOffset;
+			rectangle.Width = 2 * HandleOffset;
+			rectangle.Height = 2 * HandleOffset;
 			gx.PaintRectangle(Brushes.Black, null, rectangle);
-			rectangle.Y = bounds.Bottom - 3;
-			rectangle.X = bounds.Right - 3;
-			rectangle.Width = 6;
-			rectangle.Height = 6;
+			rectangle.Y = bounds.Bottom - HandleOffset;
+			rectangle.X = bounds.Right - HandleOffset;
+			rectangle.Width = 2 * HandleOffset;
+			rectangle.Height = 2 * HandleOffset;
 			gx.PaintRectangle(Brushes.Black, null, rectangle);
 		}
 
@@ -217,7 +217,7 @@ namespace DravoTec.WinForms.Annotation
 		{
 			base.Load(reader);
 			this.propertyManager.Load(reader);
-			bool clearMissing = (((int)reader.Style) & 1) == 0;
+			bool clearMissing = (reader.Style & PersistStyles.Node) == 0;
 			bool found = false;
 			if (this.propertyManager.ShouldSerialize(reader, CapIndex.Start))
 			{
@@ -261,8 +261,8 @@ namespace DravoTec.WinForms.Annotation
 		SerializableArrowCap endCap;
 		PropertyManager propertyManager = new PropertyManager(propertyNames, new int[]
 		{
-			0,
-			1
+			CapIndex.Start,
+			CapIndex.End
 		});
 		#endregion
 	}

@@ -142,7 +142,7 @@ namespace DravoTec.WinForms.Annotation
                 if (found)
                     tailCorner = propertyManager.Set<BalloonTailCorner>(corner, 0);
             }
-            if (((int)reader.Style & 1) == 0 && !found)
+            if ((reader.Style & PersistStyles.Node) == 0 && !found)
                 ResetTailCorner();
         }
 

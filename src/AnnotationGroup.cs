@@ -338,7 +338,7 @@ namespace DravoTec.WinForms.Annotation
 			base.Load(reader);
 
 			Managers.Load(reader);
-			resolveParent = ((int)reader.Style & 1) == 0;
+			resolveParent = (reader.Style & PersistStyles.Node) == 0;
 			if (Managers.ShouldSerialize(reader, (int)Defaults.None))
 			{
 				saved = (SelectionList) reader.ReadCollection("List", Selection, 

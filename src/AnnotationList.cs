@@ -729,7 +729,7 @@ namespace DravoTec.WinForms.Annotation
 
 				if ( anno != null )
 				{
-					window.Cursor = dmCursors [ (int) HitState & 0xf ];
+					window.Cursor = dmCursors [ (int) ( HitState & HitFlag.Cursor ) ];
 					return true;
 				}
 
@@ -737,7 +737,7 @@ namespace DravoTec.WinForms.Annotation
 				return false;
 			}
 
-			window.Cursor = dmCursors [ (int) HitState & 0xf ];
+			window.Cursor = dmCursors [ (int) ( HitState & HitFlag.Cursor ) ];
 
 			if ( ( HitState & HitFlag.Locked ) == HitFlag.Locked )
 				return true;
@@ -901,7 +901,7 @@ namespace DravoTec.WinForms.Annotation
 
 			_PropertySet.Load(reader);
 
-			bool useDefaultValue = ( (int) reader.Style & 1 ) == 0;
+			bool useDefaultValue = ( reader.Style & PersistStyles.Node ) == 0;
 		
 			bool assigned = false;
 

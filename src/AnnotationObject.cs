@@ -437,7 +437,7 @@ namespace DravoTec.WinForms.Annotation {
         }
 
         internal void PaintHandles(IGraphicsEx gx, Rectangle rect) {
-            this.PaintHandleSquares(gx, rect, 3);
+            this.PaintHandleSquares(gx, rect, HandleOffset);
         }
 
         internal void PaintHandleSquares(IGraphicsEx gx, Rectangle rect, int offset) {
@@ -656,10 +656,10 @@ namespace DravoTec.WinForms.Annotation {
             if (!hit)
                 return HitFlag.NoHit;
 
-            int flags = 0x20;
-            if ((Flags & MenuState.AllowMove) == MenuState.AllowMove) flags |= 0x11;
-            if ((Flags & MenuState.AllowModify) == MenuState.AllowModify) flags |= 0x4000;
-            return (HitFlag)flags;
+            HitFlag flags = HitFlag.Select;
+            if ((Flags & MenuState.AllowMove) == MenuState.AllowMove) flags |= HitFlag.Move | (HitFlag)0x1;
+            if ((Flags & MenuState.AllowModify) == MenuState.AllowModify) flags |= HitFlag.Modify;
+            return flags;
         }
 
         internal virtual HitFlag HitTestHandles(Point pt) {

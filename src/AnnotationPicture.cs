@@ -152,7 +152,7 @@ namespace DravoTec.WinForms.Annotation
         {
             base.Load(reader);
             propertyManager.Load(reader);
-            bool resetMissing = ((int)((IPersistBase)reader).Style & 1) == 0;
+            bool resetMissing = (reader.Style & PersistStyles.Node) == 0;
             bool found = false;
             if (propertyManager.ShouldSerialize(reader, PropertyIndex.PictureIndex))
             {

@@ -12,8 +12,8 @@ namespace DravoTec.WinForms.Annotation
     {
         private static class Indexes
         {
-            public const int Primary = 0;
-            public const int Secondary = 1;
+            public const int VerticesIndex = 0;
+            public const int ClosedIndex = 1;
         }
         private const int symbolSize = 4;
         private const HitFlag vertexHandleHit = (HitFlag)2630;
@@ -367,12 +367,12 @@ namespace DravoTec.WinForms.Annotation
             {
                 if (value == null)
                 {
-                    vertices = propertyManager.Set<Point[]>(null, Indexes.Primary);
+                    vertices = propertyManager.Set<Point[]>(null, Indexes.VerticesIndex);
                     vertexCount = 0;
                     vertexArraySize = 0;
                     return;
                 }
-                vertices = propertyManager.Set<Point[]>(new Point[value.Length], 0);
+                vertices = propertyManager.Set<Point[]>(new Point[value.Length], Indexes.VerticesIndex);
                 value.CopyTo(vertices, 0);
                 vertexCount = vertices.Length;
                 vertexArraySize = vertexCount;
@@ -399,7 +399,7 @@ namespace DravoTec.WinForms.Annotation
             }
             set
             {
-                this.closed = propertyManager.Set<bool>(value, 1);
+                this.closed = propertyManager.Set<bool>(value, Indexes.ClosedIndex);
             }
         }
         /// <summary>
@@ -458,7 +458,7 @@ namespace DravoTec.WinForms.Annotation
             base.Save(writer);
             propertyManager.Save(writer);
             writer.WriteArray("Vertices", Vertices, typeof(Point[]), null);
-            if (propertyManager.ShouldSerialize(writer, Indexes.Secondary))
+            if (propertyManager.ShouldSerialize(writer, Indexes.ClosedIndex))
             {
                 writer.Write("Closed", this.closed);
             }
@@ -472,9 +472,9 @@ namespace DravoTec.WinForms.Annotation
         {
             base.Load(reader);
             propertyManager.Load(reader);
-            bool resetMissing = ((int)((IPersistBase)reader).Style & 1) == 0;
+            bool resetMissing = (reader.Style & PersistStyles.Node) == 0;
             bool found = false;
-            if (this.propertyManager.ShouldSerialize(reader, Indexes.Primary))
+            if (this.propertyManager.ShouldSerialize(reader, Indexes.VerticesIndex))
             {
                 Point[] value = (Point[])reader.ReadArray("Vertices", null, typeof(Point[]), null, out found);
                 if (found)
@@ -487,13 +487,13 @@ namespace DravoTec.WinForms.Annotation
                 Vertices = null;
             }
             found = false;
-            if (this.propertyManager.ShouldSerialize(reader, Indexes.Secondary))
+            if (this.propertyManager.ShouldSerialize(reader, Indexes.ClosedIndex))
             {
                 bool newClosed = false;
                 found = reader.Read("Closed", ref newClosed);
                 if (found)
                 {
-                    this.closed = this.propertyManager.Set<bool>(newClosed, Indexes.Secondary);
+                    this.closed = this.propertyManager.Set<bool>(newClosed, Indexes.ClosedIndex);
                 }
             }
             if (resetMissing && !found)
@@ -504,7 +504,7 @@ namespace DravoTec.WinForms.Annotation
         }
         private bool ShouldSerializeClosed()
         {
-            return propertyManager.IsSet(Indexes.Secondary);
+            return propertyManager.IsSet(Indexes.ClosedIndex);
         }
         /// <summary>
         /// Define a ResetClosed method to support the default value.
@@ -513,7 +513,7 @@ namespace DravoTec.WinForms.Annotation
         [EditorBrowsable(EditorBrowsableState.Never)]
         public void ResetClosed()
         {
-            closed = propertyManager.Reset<bool>(Indexes.Secondary, true);
+            closed = propertyManager.Reset<bool>(Indexes.ClosedIndex, true);
         }
 
         static AnnotationPolygon()

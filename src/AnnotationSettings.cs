@@ -149,7 +149,7 @@ namespace DravoTec.WinForms.Annotation
     void _Load(IPersistReader reader)
     {
       _m_Manager.Load(reader);
-      bool reset = ((int) reader.Style & 1) == 0;
+      bool reset = (reader.Style & PersistStyles.Node) == 0;
       bool found = false;
       if (_m_Manager.ShouldSerialize(reader, PropertyIndex.ValuesIndex))
       {

@@ -75,7 +75,7 @@ namespace DravoTec.WinForms.Annotation
 		protected virtual void LoadToolBar(SoftwareFX.WinForms.Internal.IPersistReader reader)
 		{
 			this.propertyManager.Load(reader);
-			bool resetToolBar = ((int)reader.Style & 1) == 0;
+			bool resetToolBar = (reader.Style & SoftwareFX.WinForms.Internal.PersistStyles.Node) == 0;
 			bool toolBarRead = false;
 			if (this.propertyManager.ShouldSerialize(reader, 0))
 			{
@@ -179,7 +179,7 @@ namespace DravoTec.WinForms.Annotation
 			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = this.commands;
 			commandInterface.CommandEvent += this.OnToolBarCommand;
 			System.Resources.ResourceSet resources = this.annotations.GetResourceSet("Commands", null);
-			commandInterface.Init(resources, 16, 25856, 26112, 26111);
+			commandInterface.Init(resources, 16, (int)AnnCommandID.FirstCommand, (int)AnnCommandID.LastCommand, (int)AnnCommandID.Reserved);
 			commandInterface.DrawItem += this.DrawCommandItem;
 			commandInterface.MeasureItem += this.MeasureCommandItem;
 			commandInterface.Interactive = false;
@@ -189,32 +189,32 @@ namespace DravoTec.WinForms.Annotation
 		{
 			int[] items = new int[]
 			{
-				25856,
-				25857,
-				25858,
-				25859,
-				25860,
-				25861,
-				25862,
-				25863,
-				25864,
+				(int)AnnCommandID.Selector,
+				(int)AnnCommandID.NewRectangle,
+				(int)AnnCommandID.NewCircle,
+				(int)AnnCommandID.NewArrow,
+				(int)AnnCommandID.NewArc,
+				(int)AnnCommandID.NewPicture,
+				(int)AnnCommandID.NewText,
+				(int)AnnCommandID.NewBalloon,
+				(int)AnnCommandID.NewPolygon,
 				-1,
-				25865,
-				25866,
+				(int)AnnCommandID.FillColor,
+				(int)AnnCommandID.BorderColor,
 				-1,
-				25868,
-				25869,
+				(int)AnnCommandID.Copy,
+				(int)AnnCommandID.Paste,
 				-1,
-				25870,
-				25871,
+				(int)AnnCommandID.BringToFront,
+				(int)AnnCommandID.SendToBack,
 				-1,
-				25872,
-				25873,
+				(int)AnnCommandID.Group,
+				(int)AnnCommandID.Ungroup,
 				-1,
-				25874,
-				25875,
-				25876,
-				25877
+				(int)AnnCommandID.FlipVertical,
+				(int)AnnCommandID.FlipHorizontal,
+				(int)AnnCommandID.RotateRight,
+				(int)AnnCommandID.RotateLeft
 			};
 			this.toolBar.InnerToolBar.Init(items);
 		}
@@ -229,7 +229,7 @@ namespace DravoTec.WinForms.Annotation
 				SoftwareFX.WinForms.Command toolBarCommand = new SoftwareFX.WinForms.Command(this.toolBarCommandId);
 				commandCollection.Add(toolBarCommand);
 				toolBarCommand.Text = this.annotations.GetString("Toolbar");
-				toolBarCommand.Style = (SoftwareFX.WinForms.CommandStyles)1;
+				toolBarCommand.Style = SoftwareFX.WinForms.CommandStyles.Toggle;
 				toolBarCommand.ImageIndex = -1;
 				toolBarCommand.Checked = this.toolBar.Visible;
 				int index = command.SubCommands.IndexOf(29478);
@@ -249,7 +249,7 @@ namespace DravoTec.WinForms.Annotation
 		{
 			if (((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).DelayedInit(true))
 			{
-				((DravoTec.WinForms.Internal.IDockableBar)this.toolBar).BarEvent((DravoTec.WinForms.Internal.BarEvent)2, null);
+				((DravoTec.WinForms.Internal.IDockableBar)this.toolBar).BarEvent(DravoTec.WinForms.Internal.BarEvent.CommandsChanged, null);
 			}
 			this.container = newContainer;
 			this.toolBar.ZOrder = 11;
@@ -310,7 +310,7 @@ namespace DravoTec.WinForms.Annotation
 				id += e.nID2;
 			}
 			AnnotationCommandEventArgs annotationCommandEventArgs = new AnnotationCommandEventArgs(id);
-			if (e.nID < 25856)
+			if (e.nID < (int)AnnCommandID.FirstCommand)
 			{
 				this.annotations.OnUserCommand(annotationCommandEventArgs);
 				return false;
@@ -333,7 +333,7 @@ namespace DravoTec.WinForms.Annotation
 			AnnCommandID commandId = (AnnCommandID)e.nID;
 			switch (commandId)
 			{
-			case AnnCommandID.FirstCommand:
+			case AnnCommandID.Selector:
 				this.annotations.List.ObjectType = this.objectTypes[e.nID2];
 				break;
 			case AnnCommandID.NewRectangle:
@@ -411,7 +411,7 @@ namespace DravoTec.WinForms.Annotation
 			case AnnCommandID.Lock:
 			{
 				MenuState state;
-				if (this.commands[25882].Checked)
+				if (this.commands[(int)AnnCommandID.Lock].Checked)
 				{
 					state = MenuState.AllowModify;
 				}
@@ -540,7 +540,7 @@ namespace DravoTec.WinForms.Annotation
 			catch
 			{
 			}
-			this.commands[25869].Enabled = canPaste;
+			this.commands[(int)AnnCommandID.Paste].Enabled = canPaste;
 			return canPaste;
 		}
 		
@@ -553,7 +553,7 @@ namespace DravoTec.WinForms.Annotation
 			int typeIndex = Array.IndexOf(this.objectTypes, this.annotations.List.ObjectType);
 			if (typeIndex >= 0)
 			{
-				this.commands[25856 + typeIndex].Checked = true;
+				this.commands[(int)AnnCommandID.Selector + typeIndex].Checked = true;
 			}
 			MenuState state = MenuState.AllowMove | MenuState.AllowModify;
 			bool enabled = this.annotations.List.HasSelection();
@@ -569,20 +569,20 @@ namespace DravoTec.WinForms.Annotation
 					}
 				}
 			}
-			for (int id = 25870; id <= 25881; id++)
+			for (int id = (int)AnnCommandID.BringToFront; id <= (int)AnnCommandID.AttachElastic; id++)
 			{
 				this.commands[id].Enabled = enabled;
 			}
-			for (int id = 25883; id <= 25887; id++)
+			for (int id = (int)AnnCommandID.Delete; id <= (int)AnnCommandID.LoadPicture; id++)
 			{
 				this.commands[id].Enabled = enabled;
 			}
-			this.commands[25883].Enabled = enabled;
-			this.commands[25867].Enabled = enabled;
-			this.commands[25868].Enabled = enabled;
+			this.commands[(int)AnnCommandID.Delete].Enabled = enabled;
+			this.commands[(int)AnnCommandID.Cut].Enabled = enabled;
+			this.commands[(int)AnnCommandID.Copy].Enabled = enabled;
 			bool canChange = (state & MenuState.AllowModify) != 0;
-			this.commands[25865].Enabled = canChange;
-			this.commands[25866].Enabled = canChange;
+			this.commands[(int)AnnCommandID.FillColor].Enabled = canChange;
+			this.commands[(int)AnnCommandID.BorderColor].Enabled = canChange;
 			bool canGroup = this.annotations.List.IsMultiSelection();
 			if (!enabled || !canGroup)
 			{
@@ -605,12 +605,12 @@ namespace DravoTec.WinForms.Annotation
 					int colorIndex = Array.IndexOf<Color>(palette, fillColor);
 					if (colorIndex >= 0)
 					{
-						this.commands[25865].SubCommands.SelectedIndex = colorIndex;
+						this.commands[(int)AnnCommandID.FillColor].SubCommands.SelectedIndex = colorIndex;
 					}
 					colorIndex = Array.IndexOf<Color>(palette, borderColor);
 					if (colorIndex >= 0)
 					{
-						this.commands[25866].SubCommands.SelectedIndex = colorIndex;
+						this.commands[(int)AnnCommandID.BorderColor].SubCommands.SelectedIndex = colorIndex;
 					}
 				}
 			}
@@ -619,10 +619,10 @@ namespace DravoTec.WinForms.Annotation
 				return;
 			}
 			bool canUngroup = this.annotations.List.IsGroupSelected();
-			this.commands[25872].Enabled = canGroup;
-			this.commands[25873].Enabled = canUngroup;
-			this.commands[25872].Checked = canUngroup;
-			this.commands[25882].Checked = (state & MenuState.AllowMove) == 0;
+			this.commands[(int)AnnCommandID.Group].Enabled = canGroup;
+			this.commands[(int)AnnCommandID.Ungroup].Enabled = canUngroup;
+			this.commands[(int)AnnCommandID.Group].Checked = canUngroup;
+			this.commands[(int)AnnCommandID.Lock].Checked = (state & MenuState.AllowMove) == 0;
 			if (!canGroup)
 			{
 				AnnotationObject selected = this.annotations.List.Selection[0];
@@ -631,9 +631,9 @@ namespace DravoTec.WinForms.Annotation
 				{
 					attachIndex = 1;
 				}
-				this.commands[25879 + attachIndex].Checked = true;
-				this.commands[25886].Enabled = selected is AnnotationText;
-				this.commands[25887].Enabled = selected is AnnotationPicture;
+				this.commands[(int)AnnCommandID.Detach + attachIndex].Checked = true;
+				this.commands[(int)AnnCommandID.ChangeFont].Enabled = selected is AnnotationText;
+				this.commands[(int)AnnCommandID.LoadPicture].Enabled = selected is AnnotationPicture;
 			}
 			((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).OnCommandChange(null, -1, -1, -1, -1, false);
 		}
