@@ -138,7 +138,7 @@ namespace DravoTec.WinForms.Annotation
             bool found = false;
             if (propertyManager.ShouldSerialize(reader, 0))
             {
-                BalloonTailCorner corner = (BalloonTailCorner)(int)reader.ReadEnum("TailCorner", typeof(BalloonTailCorner), out found);
+                BalloonTailCorner corner = (BalloonTailCorner)reader.ReadEnum("TailCorner", typeof(BalloonTailCorner), out found);
                 if (found)
                     tailCorner = propertyManager.Set<BalloonTailCorner>(corner, 0);
             }

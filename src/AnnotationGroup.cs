@@ -168,7 +168,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				foreach (AnnotationObject ann in Selection)
 				{
-					if ((int)(hitFlag = ann.HitTestPixels(ptHit)) > 0)
+					if ((hitFlag = ann.HitTestPixels(ptHit)) > 0)
 						return hitFlag;
 				}
 			}

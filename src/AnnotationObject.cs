@@ -209,7 +209,7 @@ namespace DravoTec.WinForms.Annotation {
             get {
                 if (LinkObject == null) {
                     LinkObject = new Link();
-                    LinkObject.Init((IHotSpot)this, Container as ILinkHost);
+                    LinkObject.Init(this, Container as ILinkHost);
                 }
                 return this.LinkObject;
             }
@@ -305,7 +305,7 @@ namespace DravoTec.WinForms.Annotation {
         /// Attaches the annotation to the rectangle in the X-Y plane.
         /// </summary>
         public void Attach(double dxLeft, double dyTop, double dxRight, double dyBottom) {
-            Attach((DataUnit)dxLeft, (DataUnit)dyTop, (DataUnit)dxRight, (DataUnit)dyBottom, (AxisX)null, (AxisY)null);
+            Attach((DataUnit)dxLeft, (DataUnit)dyTop, (DataUnit)dxRight, (DataUnit)dyBottom, null, null);
         }
 
         /// <summary>
@@ -715,7 +715,7 @@ namespace DravoTec.WinForms.Annotation {
                 return;
             object previousObject = gx.CurrentObject;
             commandId = OwnerAnnotations.GetCurrentObjectId();
-            gx.CurrentObject = (object)externalUIObject ?? this;
+            gx.CurrentObject = externalUIObject ?? this;
             Brush brush = CreateFillBrush();
             Pen pen = CreateOutlinePen();
             IntPaint(gx, brush, pen, false, StoredRect);
@@ -737,7 +737,7 @@ namespace DravoTec.WinForms.Annotation {
             if (LineClipper.IsDegenerate(clipped))
                 return;
 
-            if (System.Environment.OSVersion.Version.Major >= 6) {
+            if (Environment.OSVersion.Version.Major >= 6) {
                 gx.PaintRectangle(null, Pens.Black, sel);
                 InvalidateWindow();
                 return;
@@ -905,7 +905,7 @@ namespace DravoTec.WinForms.Annotation {
             else
                 Container = owner.ContainerX;
             if (LinkObject != null)
-                LinkObject.Init((IHotSpot)this, Container as ILinkHost);
+                LinkObject.Init(this, Container as ILinkHost);
         }
 
         internal virtual HitFlag HitTestOffset(int x, int y) {
@@ -984,8 +984,8 @@ namespace DravoTec.WinForms.Annotation {
 
         private PropertyManager.ContainerCollection GetChildContainers() {
             PropertyManager.ContainerCollection children = new PropertyManager.ContainerCollection(2);
-            children.Add((IPropertyManagerContainer)BorderLine, PropertyIndex.BorderIndex);
-            children.Add((IPropertyManagerContainer)attachInfo, PropertyIndex.AttachInfoIndex);
+            children.Add(BorderLine, PropertyIndex.BorderIndex);
+            children.Add(attachInfo, PropertyIndex.AttachInfoIndex);
 
             return children;
         }
@@ -1075,10 +1075,10 @@ namespace DravoTec.WinForms.Annotation {
             SerializationExtenders.Write(writer, "ObjectBounds", ObjectRect);
             if (propertyManager.ShouldSerialize(writer, PropertyIndex.PaintBeforeIndex))
                 writer.Write("PaintBefore", paintBefore);
-            writer.WriteObject("Border", (object)BorderLine, typeof(Line));
+            writer.WriteObject("Border", BorderLine, typeof(Line));
             if (propertyManager.ShouldSerialize(writer, PropertyIndex.ColorIndex))
                 writer.Write("Color", color);
-            writer.WriteObject("ExternalUIObject", (object)externalUIObject, (Type)null);
+            writer.WriteObject("ExternalUIObject", externalUIObject, null);
             if (propertyManager.ShouldSerialize(writer, PropertyIndex.PatternIndex))
                 writer.WriteEnum("Pattern", (ulong)pattern, typeof(HatchStyle));
             if (propertyManager.ShouldSerialize(writer, PropertyIndex.VisibleIndex))
@@ -1140,7 +1140,7 @@ namespace DravoTec.WinForms.Annotation {
 
             valid = false;
             if (propertyManager.ShouldSerialize(reader, PropertyIndex.AnchorIndex)) {
-                AnchorStyles anchorValue = (AnchorStyles)(int)reader.ReadEnum("Anchor", typeof(AnchorStyles), out valid);
+                AnchorStyles anchorValue = (AnchorStyles)reader.ReadEnum("Anchor", typeof(AnchorStyles), out valid);
                 if (valid) Anchor = propertyManager.Set<AnchorStyles>(anchorValue, PropertyIndex.AnchorIndex);
             }
 
@@ -1176,14 +1176,14 @@ namespace DravoTec.WinForms.Annotation {
 
             valid = false;
             if (propertyManager.ShouldSerialize(reader, PropertyIndex.ExternalUIObjectIndex)) {
-                IHitTestElement element = (IHitTestElement)reader.ReadObject("ExternalUIObject", externalUIObject, (Type)null, out valid);
+                IHitTestElement element = (IHitTestElement)reader.ReadObject("ExternalUIObject", externalUIObject, null, out valid);
                 if (valid) externalUIObject = element;
             }
             if (refTypesNullable && !valid) externalUIObject = null;
 
             valid = false;
             if (propertyManager.ShouldSerialize(reader, PropertyIndex.PatternIndex)) {
-                HatchStyle patternValue = (HatchStyle)(int)reader.ReadEnum("Pattern", typeof(HatchStyle), out valid);
+                HatchStyle patternValue = (HatchStyle)reader.ReadEnum("Pattern", typeof(HatchStyle), out valid);
                 if (valid) pattern = propertyManager.Set<HatchStyle>(patternValue, PropertyIndex.PatternIndex);
             }
             if (refTypesNullable && !valid) ResetPattern();

@@ -165,7 +165,7 @@ namespace DravoTec.WinForms.Annotation
             found = false;
             if (propertyManager.ShouldSerialize(reader, PropertyIndex.ModeIndex))
             {
-                AnnImageMode modeValue = (AnnImageMode)(int)reader.ReadEnum("Mode", typeof(AnnImageMode), out found);
+                AnnImageMode modeValue = (AnnImageMode)reader.ReadEnum("Mode", typeof(AnnImageMode), out found);
                 if (found)
                     mode = propertyManager.Set<AnnImageMode>(modeValue, PropertyIndex.ModeIndex);
             }

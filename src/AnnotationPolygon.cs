@@ -97,7 +97,7 @@ namespace DravoTec.WinForms.Annotation
             for (int vertex = 0; vertex < vertexCount; vertex++)
             {
                 Rectangle handle = new Rectangle(vertices[vertex].X - 2, vertices[vertex].Y - 2, symbolSize, symbolSize);
-                pge.PaintRectangle(Brushes.Black, (Pen)null, handle);
+                pge.PaintRectangle(Brushes.Black, null, handle);
             }
         }
         internal override void MoveByCommit(int dx, int dy, bool commit, bool reAttach)
@@ -390,7 +390,7 @@ namespace DravoTec.WinForms.Annotation
         /// <summary>
         /// <para> Gets or sets a value indicating whether this AnnotationPolygon is closed. </para>
         /// </summary>
-        [System.ComponentModel.DefaultValue(true)]
+        [DefaultValue(true)]
         public bool Closed
         {
             get
@@ -411,8 +411,8 @@ namespace DravoTec.WinForms.Annotation
         /// <param name="reverseOperations"></param>
         /// <param name="isAnyPropertySet"></param>
         /// <param name="isAnyPropertyDirty"></param>
-        [System.CLSCompliant(false)]
-        protected override void ResolveNestedProperties(System.IO.BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
+        [CLSCompliant(false)]
+        protected override void ResolveNestedProperties(BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
         {
             propertyManager.SaveState(savedPropertyManagers, level, index);
             base.ResolveNestedProperties(savedPropertyManagers, level + 1, 0, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
@@ -426,8 +426,8 @@ namespace DravoTec.WinForms.Annotation
         /// <param name="level"></param>
         /// <param name="index"></param>
         /// <param name="reverseOperations"></param>
-        [System.CLSCompliant(false)]
-        protected override void RestorePropertyManagers(System.IO.BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations)
+        [CLSCompliant(false)]
+        protected override void RestorePropertyManagers(BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations)
         {
             propertyManager.RestoreFromState(savedPropertyManagers, level, index);
             base.RestorePropertyManagers(savedPropertyManagers, level + 1, 0, reverseOperations);

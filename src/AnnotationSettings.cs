@@ -72,8 +72,8 @@ namespace DravoTec.WinForms.Annotation
     PropertyManager.ContainerCollection _MakeNestedPropertiesContainer()
     {
       PropertyManager.ContainerCollection container = new PropertyManager.ContainerCollection(2);
-      container.Add((IPropertyManagerContainer) _AxisX, PropertyIndex.XAxisIndex);
-      container.Add((IPropertyManagerContainer) _AxisY, PropertyIndex.YAxisIndex);
+      container.Add(_AxisX, PropertyIndex.XAxisIndex);
+      container.Add(_AxisY, PropertyIndex.YAxisIndex);
       return container;
     }
 
@@ -128,17 +128,17 @@ namespace DravoTec.WinForms.Annotation
     void _Save(IPersistWriter writer)
     {
       _m_Manager.Save(writer);
-      writer.WriteArray("Values", _m_Values, typeof (double[]), (Type) null);
+      writer.WriteArray("Values", _m_Values, typeof (double[]), null);
       if (_m_Manager.ShouldSerialize(writer, PropertyIndex.AttachmentIndex))
-        writer.WriteEnum("AttachMode", (ulong) (int) _AttachMode, typeof (AttachMode));
+        writer.WriteEnum("AttachMode", (ulong) _AttachMode, typeof (AttachMode));
       if (_m_Manager.ShouldSerialize(writer, PropertyIndex.XAxisIndex))
-        writer.WriteObject("AxisX", (object) _AxisX, typeof (AxisX));
+        writer.WriteObject("AxisX", _AxisX, typeof (AxisX));
       if (_m_Manager.ShouldSerialize(writer, PropertyIndex.YAxisIndex))
-        writer.WriteObject("AxisY", (object) _AxisY, typeof (AxisY));
+        writer.WriteObject("AxisY", _AxisY, typeof (AxisY));
       if (_m_Manager.ShouldSerialize(writer, PropertyIndex.HorizontalAlignmentIndex))
-        writer.WriteEnum("HorizontalAlignment", (ulong) (int) _HorizontalAlignment, typeof (StringAlignment));
+        writer.WriteEnum("HorizontalAlignment", (ulong) _HorizontalAlignment, typeof (StringAlignment));
       if (_m_Manager.ShouldSerialize(writer, PropertyIndex.VerticalAlignmentIndex))
-        writer.WriteEnum("VerticalAlignment", (ulong) (int) _VerticalAlignment, typeof (StringAlignment));
+        writer.WriteEnum("VerticalAlignment", (ulong) _VerticalAlignment, typeof (StringAlignment));
     }
 
     void IPersistable.Load(IPersistReader reader)
@@ -153,7 +153,7 @@ namespace DravoTec.WinForms.Annotation
       bool found = false;
       if (_m_Manager.ShouldSerialize(reader, PropertyIndex.ValuesIndex))
       {
-        double[] values = (double[]) reader.ReadArray("Values", null, typeof (double[]), (Type) null, out found);
+        double[] values = (double[]) reader.ReadArray("Values", null, typeof (double[]), null, out found);
         if (found)
           _m_Values = values;
       }
@@ -163,7 +163,7 @@ namespace DravoTec.WinForms.Annotation
       found = false;
       if (_m_Manager.ShouldSerialize(reader, PropertyIndex.AttachmentIndex))
       {
-        AttachMode attachMode = (AttachMode) (int) reader.ReadEnum("AttachMode", typeof (AttachMode), out found);
+        AttachMode attachMode = (AttachMode) reader.ReadEnum("AttachMode", typeof (AttachMode), out found);
         if (found)
           _AttachMode = _m_Manager.Set<AttachMode>(attachMode, PropertyIndex.AttachmentIndex);
       }
@@ -173,7 +173,7 @@ namespace DravoTec.WinForms.Annotation
       found = false;
       if (_m_Manager.ShouldSerialize(reader, PropertyIndex.XAxisIndex))
       {
-        AxisX axis = (AxisX) reader.ReadObject("AxisX", (object) _AxisX, typeof (AxisX), out found);
+        AxisX axis = (AxisX) reader.ReadObject("AxisX", _AxisX, typeof (AxisX), out found);
         if (found)
           _AxisX = _m_Manager.Set<AxisX>(axis, PropertyIndex.XAxisIndex);
       }
@@ -183,7 +183,7 @@ namespace DravoTec.WinForms.Annotation
       found = false;
       if (_m_Manager.ShouldSerialize(reader, PropertyIndex.YAxisIndex))
       {
-        AxisY axis = (AxisY) reader.ReadObject("AxisY", (object) _AxisY, typeof (AxisY), out found);
+        AxisY axis = (AxisY) reader.ReadObject("AxisY", _AxisY, typeof (AxisY), out found);
         if (found)
           _AxisY = _m_Manager.Set<AxisY>(axis, PropertyIndex.YAxisIndex);
       }
@@ -193,7 +193,7 @@ namespace DravoTec.WinForms.Annotation
       found = false;
       if (_m_Manager.ShouldSerialize(reader, PropertyIndex.HorizontalAlignmentIndex))
       {
-        StringAlignment alignment = (StringAlignment) (int) reader.ReadEnum("HorizontalAlignment", typeof (StringAlignment), out found);
+        StringAlignment alignment = (StringAlignment) reader.ReadEnum("HorizontalAlignment", typeof (StringAlignment), out found);
         if (found)
           _HorizontalAlignment = _m_Manager.Set<StringAlignment>(alignment, PropertyIndex.HorizontalAlignmentIndex);
       }
@@ -203,7 +203,7 @@ namespace DravoTec.WinForms.Annotation
       found = false;
       if (_m_Manager.ShouldSerialize(reader, PropertyIndex.VerticalAlignmentIndex))
       {
-        StringAlignment alignment2 = (StringAlignment) (int) reader.ReadEnum("VerticalAlignment", typeof (StringAlignment), out found);
+        StringAlignment alignment2 = (StringAlignment) reader.ReadEnum("VerticalAlignment", typeof (StringAlignment), out found);
         if (found)
           _VerticalAlignment = _m_Manager.Set<StringAlignment>(alignment2, PropertyIndex.VerticalAlignmentIndex);
       }

@@ -148,9 +148,8 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
         textRect = this.NormalizeRect (textRect);
 
-        Rectangle rectF = textRect;
         DrawText drawText = new DrawText (InkColor, TextAlign, LineAlign, m_textStyle, Rotation * 900, true);
-        drawText.DrawString(gx, MyFont, Content, ref rectF);
+        drawText.DrawString(gx, MyFont, Content, ref textRect);
         drawText.Dispose();
     }
 
@@ -231,7 +230,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
         hit = HitTestHandles (p);
 
-        if ((int)hit > 0)
+        if (hit > 0)
             return hit;
 
         if (EditBox == null && (Flags & MenuState.AllowModify) == MenuState.AllowModify)
@@ -274,16 +273,13 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
             EditBox.AcceptsReturn = true;
             EditBox.Multiline = true;
 
-            TextBox theTextBox = EditBox;
-
             if (color == Color.Transparent)
             {
-                theTextBox.BackColor = Color.White;
+                EditBox.BackColor = Color.White;
             }
             else
             {
-                Color newColor = Color.FromArgb (255, color);
-                theTextBox.BackColor = newColor;
+                EditBox.BackColor = Color.FromArgb (255, color);
             }
 
             if ((m_textStyle & DrawTextStyles.WarpText) != 0)
@@ -486,7 +482,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
     /// </summary>
     public void SizeToFit()
     {
-        if ((Container != null))
+        if (Container != null)
         {
             IGraphicsEx gx = Container.CreateGraphics();
             SizeToFit (gx);
@@ -652,7 +648,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
         m_pm.Load(reader);
 
-        bool notNode = (((IPersistBase)reader).Style & PersistStyles.Node) == 0;
+        bool notNode = (reader.Style & PersistStyles.Node) == 0;
         bool found;
 
         found = false;
@@ -691,7 +687,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         found = false;
         if (m_pm.ShouldSerialize(reader, PropertyIndex.AlignIndex))
         {
-            StringAlignment __align = (StringAlignment)(int)reader.ReadEnum("Align", typeof(StringAlignment), out found);
+            StringAlignment __align = (StringAlignment)reader.ReadEnum("Align", typeof(StringAlignment), out found);
             if (found)
                 this.TextAlign = m_pm.Set<StringAlignment>(__align, PropertyIndex.AlignIndex);
         }
@@ -701,7 +697,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         found = false;
         if (m_pm.ShouldSerialize(reader, PropertyIndex.LineAlignIndex))
         {
-            StringAlignment __lineAlign = (StringAlignment)(int)reader.ReadEnum("LineAlignment", typeof(StringAlignment), out found);
+            StringAlignment __lineAlign = (StringAlignment)reader.ReadEnum("LineAlignment", typeof(StringAlignment), out found);
             if (found)
                 this.LineAlign = m_pm.Set<StringAlignment>(__lineAlign, PropertyIndex.LineAlignIndex);
         }
@@ -732,7 +728,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
         if (m_pm.ShouldSerialize(reader, PropertyIndex.TextStyleIndex))
         {
-            DrawTextStyles __textStyle = (DrawTextStyles)(int)reader.ReadEnum("TextStyle", typeof(DrawTextStyles), out found);
+            DrawTextStyles __textStyle = (DrawTextStyles)reader.ReadEnum("TextStyle", typeof(DrawTextStyles), out found);
             if (found)
                 this.m_textStyle = m_pm.Set<DrawTextStyles>(__textStyle, PropertyIndex.TextStyleIndex);
         }
@@ -785,8 +781,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
     [EditorBrowsable(EditorBrowsableState.Never)]
     public void ResetFont()
     {
-        Font __font = null;
-        TextFont = m_pm.Reset<Font>(PropertyIndex.FontIndex, __font);
+        TextFont = m_pm.Reset<Font>(PropertyIndex.FontIndex, null);
     }
 
     #endregion

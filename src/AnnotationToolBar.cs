@@ -137,7 +137,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				SoftwareFX.WinForms.CommandCollection previousCommands = this.commands;
 				this.commands = this.toolBar.Commands;
-				if (this.commands != null && (object)previousCommands != (object)this.commands)
+				if (this.commands != null && previousCommands != this.commands)
 				{
 					this.InitCommands();
 				}

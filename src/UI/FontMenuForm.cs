@@ -41,7 +41,7 @@ namespace DravoTec.WinForms.Annotation.UI
 		private void setValues()
 		{
 			AnnotationText annotation = (AnnotationText)this.m_annotations.List.Selection[0];
-			Font font = (Font)(annotation.Font ?? new Font("Segoe UI", 9));
+			Font font = annotation.Font ?? new Font("Segoe UI", 9);
 			this.m_fontPicker.SelectedFont = (Font)font.Clone();
 			if (annotation.Font == null) font.Dispose();
 			this.m_fontPicker.SelectedColor = annotation.TextColor;
