@@ -1,18 +1,25 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Resources;
+using System.Windows.Forms;
+using SoftwareFX.WinForms;
+using SoftwareFX.WinForms.Internal;
+using DravoTec.WinForms.Internal;
+using PropertyManager = SoftwareFX.WinForms.Internal.PropertyManager;
 
 namespace DravoTec.WinForms.Annotation
 {
-	internal class AnnotationToolBar : SoftwareFX.WinForms.Internal.IPropertyManagerContainer, SoftwareFX.WinForms.Internal.IPersistable
+	internal class AnnotationToolBar : IPropertyManagerContainer, IPersistable
 	{
-		private SoftwareFX.WinForms.Internal.PropertyManager.ContainerCollection GetContainers()
+		private PropertyManager.ContainerCollection GetContainers()
 		{
-			SoftwareFX.WinForms.Internal.PropertyManager.ContainerCollection containerCollection = new SoftwareFX.WinForms.Internal.PropertyManager.ContainerCollection(1);
+			PropertyManager.ContainerCollection containerCollection = new PropertyManager.ContainerCollection(1);
 			containerCollection.Add(this.toolBar, 0);
 			return containerCollection;
 		}
 		
-		protected virtual void SaveProperties(System.IO.BinaryWriter writer, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
+		protected virtual void SaveProperties(BinaryWriter writer, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
 		{
 			this.propertyManager.SaveState(writer, level, index);
 			isAnyPropertyDirty = false;
@@ -20,18 +27,18 @@ namespace DravoTec.WinForms.Annotation
 			this.GetContainers().ResolveNestedProperties(ref this.propertyManager, writer, level + 1, 0, reverseOperations, ref isAnyPropertySet, ref isAnyPropertyDirty);
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.ResolveNestedProperties(System.IO.BinaryWriter writer, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
+		void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter writer, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
 		{
 			this.SaveProperties(writer, level, index, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
 		}
 		
-		protected virtual void RestoreProperties(System.IO.BinaryReader reader, int level, int index, bool reverseOperations)
+		protected virtual void RestoreProperties(BinaryReader reader, int level, int index, bool reverseOperations)
 		{
 			this.propertyManager.RestoreFromState(reader, level, index);
 			this.GetContainers().RestorePropertyManagers(ref this.propertyManager, reader, level + 1, 0, reverseOperations);
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.RestorePropertyManagers(System.IO.BinaryReader reader, int level, int index, bool reverseOperations)
+		void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader reader, int level, int index, bool reverseOperations)
 		{
 			this.RestoreProperties(reader, level, index, reverseOperations);
 		}
@@ -41,7 +48,7 @@ namespace DravoTec.WinForms.Annotation
 			this.GetContainers().ResetDirty(ref this.propertyManager);
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.ResetDirty()
+		void IPropertyManagerContainer.ResetDirty()
 		{
 			this.ResetDirtyState();
 		}
@@ -51,31 +58,31 @@ namespace DravoTec.WinForms.Annotation
 			this.GetContainers().MakeSetDirty(ref this.propertyManager);
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPropertyManagerContainer.MakeSetDirty()
+		void IPropertyManagerContainer.MakeSetDirty()
 		{
 			this.SetDirtyState();
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPersistable.Save(SoftwareFX.WinForms.Internal.IPersistWriter writer)
+		void IPersistable.Save(IPersistWriter writer)
 		{
 			this.SaveToolBar(writer);
 		}
 		
-		protected virtual void SaveToolBar(SoftwareFX.WinForms.Internal.IPersistWriter writer)
+		protected virtual void SaveToolBar(IPersistWriter writer)
 		{
 			this.propertyManager.Save(writer);
 			writer.WriteObject("ToolBar", this.toolBar, typeof(DockableToolBar));
 		}
 		
-		void SoftwareFX.WinForms.Internal.IPersistable.Load(SoftwareFX.WinForms.Internal.IPersistReader reader)
+		void IPersistable.Load(IPersistReader reader)
 		{
 			this.LoadToolBar(reader);
 		}
 		
-		protected virtual void LoadToolBar(SoftwareFX.WinForms.Internal.IPersistReader reader)
+		protected virtual void LoadToolBar(IPersistReader reader)
 		{
 			this.propertyManager.Load(reader);
-			bool resetToolBar = (reader.Style & SoftwareFX.WinForms.Internal.PersistStyles.Node) == 0;
+			bool resetToolBar = (reader.Style & PersistStyles.Node) == 0;
 			bool toolBarRead = false;
 			if (this.propertyManager.ShouldSerialize(reader, 0))
 			{
@@ -94,7 +101,7 @@ namespace DravoTec.WinForms.Annotation
 		
 		public AnnotationToolBar(Annotations annotations)
 		{
-			this.objectTypes = new System.Type[]
+			this.objectTypes = new Type[]
 			{
 				null,
 				typeof(AnnotationRectangle),
@@ -119,7 +126,7 @@ namespace DravoTec.WinForms.Annotation
 			}
 		}
 		
-		internal SoftwareFX.WinForms.CommandCollection Commands
+		internal CommandCollection Commands
 		{
 			get
 			{
@@ -127,7 +134,7 @@ namespace DravoTec.WinForms.Annotation
 			}
 		}
 		
-		private void LoadCommands(SoftwareFX.WinForms.Internal.IPersistReader reader)
+		private void LoadCommands(IPersistReader reader)
 		{
 			if (this.toolBar == null)
 			{
@@ -135,7 +142,7 @@ namespace DravoTec.WinForms.Annotation
 			}
 			if (!this.toolBar.InnerToolBar.HasItems)
 			{
-				SoftwareFX.WinForms.CommandCollection previousCommands = this.commands;
+				CommandCollection previousCommands = this.commands;
 				this.commands = this.toolBar.Commands;
 				if (this.commands != null && previousCommands != this.commands)
 				{
@@ -157,7 +164,7 @@ namespace DravoTec.WinForms.Annotation
 		
 		private void CreateToolBar()
 		{
-			this.commands = new SoftwareFX.WinForms.CommandCollection();
+			this.commands = new CommandCollection();
 			this.InitCommands();
 			this.toolBar = new DockableToolBar();
 			this.toolBar.InnerToolBar.Commands = this.commands;
@@ -176,9 +183,9 @@ namespace DravoTec.WinForms.Annotation
 		
 		private void InitCommands()
 		{
-			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = this.commands;
+			ICommandCollection commandInterface = this.commands;
 			commandInterface.CommandEvent += this.OnToolBarCommand;
-			System.Resources.ResourceSet resources = this.annotations.GetResourceSet("Commands", null);
+			ResourceSet resources = this.annotations.GetResourceSet("Commands", null);
 			commandInterface.Init(resources, 16, (int)AnnCommandID.FirstCommand, (int)AnnCommandID.LastCommand, (int)AnnCommandID.Reserved);
 			commandInterface.DrawItem += this.DrawCommandItem;
 			commandInterface.MeasureItem += this.MeasureCommandItem;
@@ -219,17 +226,17 @@ namespace DravoTec.WinForms.Annotation
 			this.toolBar.InnerToolBar.Init(items);
 		}
 		
-		internal void AddCommandItem(SoftwareFX.WinForms.CommandCollection commandCollection)
+		internal void AddCommandItem(CommandCollection commandCollection)
 		{
-			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = commandCollection;
+			ICommandCollection commandInterface = commandCollection;
 			this.toolBarCommandId = commandInterface.ReserveCommands(1);
-			SoftwareFX.WinForms.Command command = commandCollection[29474];
+			Command command = commandCollection[29474];
 			if (!command.SubCommands.Contains(this.toolBarCommandId))
 			{
-				SoftwareFX.WinForms.Command toolBarCommand = new SoftwareFX.WinForms.Command(this.toolBarCommandId);
+				Command toolBarCommand = new Command(this.toolBarCommandId);
 				commandCollection.Add(toolBarCommand);
 				toolBarCommand.Text = this.annotations.GetString("Toolbar");
-				toolBarCommand.Style = SoftwareFX.WinForms.CommandStyles.Toggle;
+				toolBarCommand.Style = CommandStyles.Toggle;
 				toolBarCommand.ImageIndex = -1;
 				toolBarCommand.Checked = this.toolBar.Visible;
 				int index = command.SubCommands.IndexOf(29478);
@@ -245,11 +252,11 @@ namespace DravoTec.WinForms.Annotation
 			commandInterface.CommandEvent += this.OnCommandEvent;
 		}
 		
-		internal void AttachToContainer(DravoTec.WinForms.Internal.IContainerX newContainer)
+		internal void AttachToContainer(IContainerX newContainer)
 		{
-			if (((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).DelayedInit(true))
+			if (((ICommandCollection)this.commands).DelayedInit(true))
 			{
-				((DravoTec.WinForms.Internal.IDockableBar)this.toolBar).BarEvent(DravoTec.WinForms.Internal.BarEvent.CommandsChanged, null);
+				((IDockableBar)this.toolBar).BarEvent(BarEvent.CommandsChanged, null);
 			}
 			this.container = newContainer;
 			this.toolBar.ZOrder = 11;
@@ -267,11 +274,11 @@ namespace DravoTec.WinForms.Annotation
 			{
 				return;
 			}
-			SoftwareFX.WinForms.CommandCollection containerCommands = this.container.Commands;
-			SoftwareFX.WinForms.Internal.ICommandCollection commandInterface = containerCommands;
+			CommandCollection containerCommands = this.container.Commands;
+			ICommandCollection commandInterface = containerCommands;
 			bool ignoreDirty = commandInterface.IgnoreDirty;
 			commandInterface.IgnoreDirty = true;
-			SoftwareFX.WinForms.Command command = containerCommands[29474];
+			Command command = containerCommands[29474];
 			int index = command.SubCommands.IndexOf(this.toolBarCommandId);
 			if (index >= 0)
 			{
@@ -285,7 +292,7 @@ namespace DravoTec.WinForms.Annotation
 			this.toolBarCommandId = 0;
 		}
 		
-		internal void OnCommandEvent(object sender, SoftwareFX.WinForms.Internal.CommandsEventArgs e)
+		internal void OnCommandEvent(object sender, CommandsEventArgs e)
 		{
 			if (e.nNotify != 0)
 			{
@@ -298,7 +305,7 @@ namespace DravoTec.WinForms.Annotation
 			this.toolBar.Visible = !this.toolBar.Visible;
 		}
 		
-		private bool RaiseCommandEvents(SoftwareFX.WinForms.Internal.CommandsEventArgs e)
+		private bool RaiseCommandEvents(CommandsEventArgs e)
 		{
 			if (e.nNotify != 0)
 			{
@@ -323,7 +330,7 @@ namespace DravoTec.WinForms.Annotation
 			return false;
 		}
 		
-		private void OnToolBarCommand(object sender, SoftwareFX.WinForms.Internal.CommandsEventArgs e)
+		private void OnToolBarCommand(object sender, CommandsEventArgs e)
 		{
 			if (sender != null && !this.RaiseCommandEvents(e))
 			{
@@ -443,12 +450,12 @@ namespace DravoTec.WinForms.Annotation
 			try
 			{
 				AnnotationPicture annotationPicture = (AnnotationPicture)this.annotations.List.Selection[0];
-				System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
+				OpenFileDialog openFileDialog = new OpenFileDialog();
 				openFileDialog.Filter = this.annotations.GetString("PictureFilter");
-				if (openFileDialog.ShowDialog(((System.Windows.Forms.Control)this.container).FindForm()) == System.Windows.Forms.DialogResult.OK)
+				if (openFileDialog.ShowDialog(((Control)this.container).FindForm()) == DialogResult.OK)
 				{
 					annotationPicture.Refresh();
-					System.IO.Stream stream = openFileDialog.OpenFile();
+					Stream stream = openFileDialog.OpenFile();
 					annotationPicture.LoadImage(stream);
 					if (annotationPicture.Mode == 0)
 					{
@@ -462,7 +469,7 @@ namespace DravoTec.WinForms.Annotation
 			}
 		}
 		
-		internal void MeasureCommandItem(object sender, SoftwareFX.WinForms.Internal.MeasureItemCmdEventArgs e)
+		internal void MeasureCommandItem(object sender, MeasureItemCmdEventArgs e)
 		{
 			if ((AnnCommandID)e.Index == AnnCommandID.BorderStyle)
 			{
@@ -470,7 +477,7 @@ namespace DravoTec.WinForms.Annotation
 			}
 		}
 		
-		internal void DrawCommandItem(object sender, SoftwareFX.WinForms.Internal.DrawItemCmdEventArgs e)
+		internal void DrawCommandItem(object sender, DrawItemCmdEventArgs e)
 		{
 			AnnCommandID commandId = (AnnCommandID)e.Index;
 			switch (commandId)
@@ -488,7 +495,7 @@ namespace DravoTec.WinForms.Annotation
 			}
 		}
 		
-		internal void DrawColorSwatch(SoftwareFX.WinForms.Internal.DrawItemCmdEventArgs e, Color color)
+		internal void DrawColorSwatch(DrawItemCmdEventArgs e, Color color)
 		{
 			Rectangle rectangle = e.Bounds;
 			rectangle.Width = rectangle.Height;
@@ -509,7 +516,7 @@ namespace DravoTec.WinForms.Annotation
 			solidBrush.Dispose();
 		}
 		
-		internal void DrawBorderStyle(SoftwareFX.WinForms.Internal.DrawItemCmdEventArgs e, AnnCommandID commandId)
+		internal void DrawBorderStyle(DrawItemCmdEventArgs e, AnnCommandID commandId)
 		{
 			if (e.SubIndex < 0)
 			{
@@ -534,7 +541,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				if (this.annotations.EnableUI)
 				{
-					canPaste = System.Windows.Forms.Clipboard.GetDataObject().GetDataPresent(typeof(StreamRewinder));
+					canPaste = Clipboard.GetDataObject().GetDataPresent(typeof(StreamRewinder));
 				}
 			}
 			catch
@@ -548,7 +555,7 @@ namespace DravoTec.WinForms.Annotation
 		{
 			if (this.annotations.Chart != null)
 			{
-				this.annotations.Chart.Invalidate(((DravoTec.WinForms.Internal.IDockableBar)this.annotations.ToolBar).ClientRectangle);
+				this.annotations.Chart.Invalidate(((IDockableBar)this.annotations.ToolBar).ClientRectangle);
 			}
 			int typeIndex = Array.IndexOf(this.objectTypes, this.annotations.List.ObjectType);
 			if (typeIndex >= 0)
@@ -635,13 +642,13 @@ namespace DravoTec.WinForms.Annotation
 				this.commands[(int)AnnCommandID.ChangeFont].Enabled = selected is AnnotationText;
 				this.commands[(int)AnnCommandID.LoadPicture].Enabled = selected is AnnotationPicture;
 			}
-			((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).OnCommandChange(null, -1, -1, -1, -1, false);
+			((ICommandCollection)this.commands).OnCommandChange(null, -1, -1, -1, -1, false);
 		}
 		
 		internal void ShowContextMenu(Point location, ToolIcon icon)
 		{
 			this.UpdateCommandStates();
-			((SoftwareFX.WinForms.Internal.ICommandCollection)this.commands).ShowCommandMenu(null, 28, this.container.Window, location, null, 0, null, null, null, null);
+			((ICommandCollection)this.commands).ShowCommandMenu(null, 28, this.container.Window, location, null, 0, null, null, null, null);
 		}
 		
 		private static readonly string[] PropertyNames = new string[]
@@ -651,17 +658,17 @@ namespace DravoTec.WinForms.Annotation
 		
 		private DockableToolBar toolBar;
 		
-		private SoftwareFX.WinForms.CommandCollection commands;
+		private CommandCollection commands;
 		
 		private Annotations annotations;
 		
-		private DravoTec.WinForms.Internal.IContainerX container;
+		private IContainerX container;
 		
 		private int toolBarCommandId;
 		
-		private System.Type[] objectTypes;
+		private Type[] objectTypes;
 		
-		private SoftwareFX.WinForms.Internal.PropertyManager propertyManager = new SoftwareFX.WinForms.Internal.PropertyManager(AnnotationToolBar.PropertyNames, new int[1]);
+		private PropertyManager propertyManager = new PropertyManager(AnnotationToolBar.PropertyNames, new int[1]);
 		
 		private static class Defaults
 		{
