@@ -15,11 +15,11 @@ namespace DravoTec.WinForms.Annotation
 		private static readonly string[] groupNames =  new string[1] {"List"};
 		private PropertyManager Managers = new PropertyManager(groupNames, new int[0]);
 
-		enum Defaults{None};
+		enum Defaults{List};
 
 		public AnnotationGroup()
 		{
-			Selection = Managers.Set<SelectionList>(new SelectionList(null), (int) Defaults.None);
+			Selection = Managers.Set<SelectionList>(new SelectionList(null), (int) Defaults.List);
 		}
 
 		public AnnotationGroup(AnnotationObject[] annotationObjects)
@@ -277,7 +277,7 @@ namespace DravoTec.WinForms.Annotation
 		private PropertyManager.ContainerCollection ContainerCollection()
 		{
 			PropertyManager.ContainerCollection col = new PropertyManager.ContainerCollection(1);
-			col.Add(Selection, (int)Defaults.None);
+			col.Add(Selection, (int)Defaults.List);
 			return col;
 		}
 
@@ -325,7 +325,7 @@ namespace DravoTec.WinForms.Annotation
 			base.Save(writer);
 
 			Managers.Save(writer);
-			if (Managers.ShouldSerialize(writer, (int)Defaults.None))
+			if (Managers.ShouldSerialize(writer, (int)Defaults.List))
 				writer.WriteCollection("List", Selection, typeof (SelectionList), null);
 		}
 
@@ -339,15 +339,15 @@ namespace DravoTec.WinForms.Annotation
 
 			Managers.Load(reader);
 			resolveParent = (reader.Style & PersistStyles.Node) == 0;
-			if (Managers.ShouldSerialize(reader, (int)Defaults.None))
+			if (Managers.ShouldSerialize(reader, (int)Defaults.List))
 			{
 				saved = (SelectionList) reader.ReadCollection("List", Selection, 
 					typeof (SelectionList), null, out loaded);
 				if (loaded)
-					Selection = Managers.Set<SelectionList>(saved, (int)Defaults.None);
+					Selection = Managers.Set<SelectionList>(saved, (int)Defaults.List);
 			}
 			if (resolveParent && !loaded)
-				Selection = Managers.Reset<SelectionList>((int)Defaults.None, null);
+				Selection = Managers.Reset<SelectionList>((int)Defaults.List, null);
 		}
 	}
 }

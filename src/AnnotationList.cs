@@ -21,7 +21,7 @@ namespace DravoTec.WinForms.Annotation
 			"DrawtRectangle",
 		};
 
-		PropertyManager _PropertySet = new PropertyManager(_PropertyNames, new int[] { PropertyIndexes.PaintRectangleIndex, PropertyIndexes.DrawtRectangleIndex });
+		PropertyManager _PropertySet = new PropertyManager(_PropertyNames, new int[] { PropertyIndexes.PaintRectangleIndex, PropertyIndexes.DrawRectangleIndex });
 		static class PropertyIndexes
 		{
 			/// <summary>
@@ -30,9 +30,9 @@ namespace DravoTec.WinForms.Annotation
 			public const int PaintRectangleIndex = 0;
 			
 			/// <summary>
-			/// Nestable Property DrawtRectangle index
+			/// Nestable Property DrawRectangle index
 			/// </summary>
-			public const int DrawtRectangleIndex = 1;
+			public const int DrawRectangleIndex = 1;
 			
 		}
 
@@ -107,12 +107,12 @@ namespace DravoTec.WinForms.Annotation
 			get { return dmLastPaintRect; }
 		}
 
-		Rectangle DrawtRectangle
+		Rectangle DrawRectangle
 		{
 			get { return dmLastDrawRect; }
 		}
 
-		internal override global::DravoTec.WinForms.Annotation.Annotations Annotations
+		internal override Annotations Annotations
 		{
 			get
 			{
@@ -923,7 +923,7 @@ namespace DravoTec.WinForms.Annotation
 
 			assigned = false;
 
-			if (_PropertySet.ShouldSerialize(reader, PropertyIndexes.DrawtRectangleIndex))
+			if (_PropertySet.ShouldSerialize(reader, PropertyIndexes.DrawRectangleIndex))
 			{
 				System.Drawing.Rectangle drawRect = new System.Drawing.Rectangle();
 				assigned = reader.Read("DrawtRectangle", ref drawRect);

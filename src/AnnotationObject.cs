@@ -39,7 +39,7 @@ namespace DravoTec.WinForms.Annotation {
         private AnchorStyles anchor;
         private AnnotationSettings attachInfo;
         private IHitTestElement externalUIObject;
-        private string commandId;
+        private string objectId;
         private static readonly string[] propertyNames;
         private bool needsMove;
 
@@ -714,7 +714,7 @@ namespace DravoTec.WinForms.Annotation {
             if (!this.VisibleFlag)
                 return;
             object previousObject = gx.CurrentObject;
-            commandId = OwnerAnnotations.GetCurrentObjectId();
+            objectId = OwnerAnnotations.GetCurrentObjectId();
             gx.CurrentObject = externalUIObject ?? this;
             Brush brush = CreateFillBrush();
             Pen pen = CreateOutlinePen();
@@ -952,7 +952,7 @@ namespace DravoTec.WinForms.Annotation {
         }
 
         int ICommandContext.GetCommandMenu(out string menuDefinition) {
-            menuDefinition = commandId;
+            menuDefinition = objectId;
             if (Container != null && OwnerAnnotations != null)
                 menuDefinition = string.Format(CultureInfo.InvariantCulture, "{0},{1}", Container.GetExtensionUIIdPrefix(OwnerAnnotations), menuDefinition);
             return -1;
@@ -967,7 +967,7 @@ namespace DravoTec.WinForms.Annotation {
 
         string IHotSpot.ID {
             get {
-                string id = commandId;
+                string id = objectId;
                 if (Container != null && OwnerAnnotations != null)
                     id = string.Format(CultureInfo.InvariantCulture, "{0},{1}", Container.GetExtensionUIIdPrefix(OwnerAnnotations), id);
                 return id;
