@@ -22,8 +22,6 @@ namespace DravoTec.WinForms.Annotation {
         private const AttachOperation PixelsToValues = (AttachOperation)0;
         private const AttachOperation ValuesToPixels = (AttachOperation)1;
         private const HitType AnnotationHitType = (HitType)14;
-        private const int DoNotStoreNullStyle = 1;
-        private const int NullableTagsStyle = 2;
 
         internal Rectangle ObjectRect, NormalizedRect, StoredRect, PendingRect;
         internal bool selected, VisibleFlag;
@@ -1060,7 +1058,7 @@ namespace DravoTec.WinForms.Annotation {
         [CLSCompliant(false)]
         protected virtual void Save(IPersistWriter writer) {
             propertyManager.Save(writer);
-            bool nullableTags = ((int)writer.Style & NullableTagsStyle) != 0;
+            bool nullableTags = (writer.Style & PersistStyles.NullableTags) != 0;
             writer.WriteObject("Tag", tag, typeof(object));
             if (nullableTags) {
                 if (propertyManager.ShouldSerialize(writer, PropertyIndex.AllowMoveIndex))
@@ -1100,8 +1098,8 @@ namespace DravoTec.WinForms.Annotation {
         [CLSCompliant(false)]
         protected virtual void Load(IPersistReader reader) {
             propertyManager.Load(reader);
-            bool nullableTags = ((int)reader.Style & NullableTagsStyle) != 0;
-            bool refTypesNullable = ((int)reader.Style & DoNotStoreNullStyle) == 0;
+            bool nullableTags = (reader.Style & PersistStyles.NullableTags) != 0;
+            bool refTypesNullable = (reader.Style & PersistStyles.Node) == 0;
             bool valid = false;
 
             if (propertyManager.ShouldSerialize(reader, PropertyIndex.TagIndex)) {
