@@ -56,7 +56,7 @@ namespace DravoTec.WinForms.Annotation
 			{
 				return HitFlag.NoHit;
 			}
-			if ((this.Flags & MenuState.AllowModify) != MenuState.AllowModify)
+			if (!this.AllowModify)
 			{
 				return HitFlag.NoHit;
 			}

@@ -655,8 +655,8 @@ namespace DravoTec.WinForms.Annotation {
                 return HitFlag.NoHit;
 
             HitFlag flags = HitFlag.Select;
-            if ((Flags & MenuState.AllowMove) == MenuState.AllowMove) flags |= HitFlag.Move | (HitFlag)0x1;
-            if ((Flags & MenuState.AllowModify) == MenuState.AllowModify) flags |= HitFlag.Modify;
+            if (AllowMove) flags |= HitFlag.Move | (HitFlag)0x1;
+            if (AllowModify) flags |= HitFlag.Modify;
             return flags;
         }
 
@@ -665,7 +665,7 @@ namespace DravoTec.WinForms.Annotation {
                 return HitFlag.NoHit;
             if (!this.selected)
                 return HitFlag.NoHit;
-            if ((Flags & MenuState.AllowModify) != MenuState.AllowModify)
+            if (!AllowModify)
                 return HitFlag.NoHit;
 
             Rectangle handle = Rectangle.Empty;

@@ -68,7 +68,7 @@ namespace DravoTec.WinForms.Annotation
             {
                 return HitFlag.NoHit;
             }
-            if ((Flags & MenuState.AllowModify) != MenuState.AllowModify)
+            if (!AllowModify)
             {
                 return HitFlag.NoHit;
             }

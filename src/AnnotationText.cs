@@ -233,7 +233,7 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
         if (hit > 0)
             return hit;
 
-        if (EditBox == null && (Flags & MenuState.AllowModify) == MenuState.AllowModify)
+        if (EditBox == null && AllowModify)
         {
             textRect = TextRect;
 
@@ -249,10 +249,10 @@ public class AnnotationText: AnnotationObject, IPropertyManagerContainer
 
         hit = HitFlag.Select;
 
-        if ((Flags & MenuState.AllowMove) == MenuState.AllowMove)
+        if (AllowMove)
             hit |= HitFlag.Select | HitFlag.Move;
 
-        if ((Flags & MenuState.AllowModify) == MenuState.AllowModify)
+        if (AllowModify)
             hit |= HitFlag.Modify;
 
         return hit;
